@@ -119,10 +119,5 @@ namespace LibENET
         public float fDetTime;
     }
 
-    public struct PowShearPoint
-    {
-        public float fSigma, fTau;
-    }
-
 
 }
