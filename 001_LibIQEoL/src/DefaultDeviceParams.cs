@@ -85,7 +85,7 @@ namespace Lib_IQ_EoL
         public static async Task<int> UpdateDefaultParametersSERVICE(LibENET.ENET eNET, bool isAirDevice, eDevType devType)
         {
             //Ändere für Luftlagerung!
-            if (devType == eDevType.MARS_iQ)
+            if (devType == eDevType.MARS)
             {
                 // Same values as indices 1 and 2 in the air and ball lists.
                 if (isAirDevice) //Air Bearing Device
@@ -99,7 +99,7 @@ namespace Lib_IQ_EoL
                     eNET.SetDeviceParameter(2, 0);
                 }
             }
-            else if (eDevType.VISCOTESTER_iQ == devType)
+            else if (eDevType.VTIQ == devType)
             {
                 // VISCOTESTER_iQ uses 0.032 for both bearing types.
                 eNET.SetDeviceParameter(1, 0.032);
@@ -129,7 +129,7 @@ namespace Lib_IQ_EoL
         public static async Task<int> UpdateDefaultParameters(LibENET.ENET eNET, bool isAirDevice, eDevType devType)
         {
             //Ändere für Luftlagerung!
-            if (devType == eDevType.MARS_iQ)
+            if (devType == eDevType.MARS)
             {
                 if (isAirDevice) //Air Bearing Device
                 {
@@ -163,7 +163,7 @@ namespace Lib_IQ_EoL
                 eNET.SetDeviceParameter(50, 0);
                 eNET.SetDeviceParameter(54, 0);
             }
-            else if (eDevType.VISCOTESTER_iQ == devType)
+            else if (eDevType.VTIQ == devType)
             {
                 // TC17_TMC later sets parameter 11 to 2.
                 eNET.SetDeviceParameter(1, 0.032);

@@ -77,13 +77,13 @@ namespace Lib_IQ_EoL
 
             if (ucPlotTMC_FFT != null)
             {
-                ucPlotTMC_FFT.AddSeries("TMC DFT", eAxis.Left, true);
+                ucPlotTMC_FFT.AddSeries("TMC DFT", eAxis.Left, true, LineStyle.Solid);
                 ucPlotTMC_FFT.AddDataList(freqSpan.ToList(), lmSpectrum.ToList());
             }
 
             if (ucPhase != null)
             {
-                ucPhase.AddSeries("DFT Phase Info", eAxis.Left, true);
+                ucPhase.AddSeries("DFT Phase Info", eAxis.Left, true, LineStyle.Solid);
                 var pinfo = phaseInfo.ToList();
 
                 // Only the plotted copy is shifted, so -120 shows as 240. phaseInfo keeps the

@@ -21,11 +21,11 @@ namespace Lib_IQ_EoL
         {
             bool retVal = false;
             string fieldname = "Serien-Nr MARS iQ";
-            if (cfg.DevType == LibENET.eDevType.VTiQ)
+            if (cfg.DevType == LibENET.eDevType.VTIQ)
             {
                 fieldname = "Serien-Nr VTiQ";
             }
-            else if (cfg.DevType == LibENET.eDevType.VMEiQ)
+            else if (cfg.DevType == LibENET.eDevType.PELTIER)
             {
                 fieldname = "Serien-Nr";
 
@@ -228,13 +228,13 @@ namespace Lib_IQ_EoL
             switch (cfg.DevType)
             {
                 
-                case LibENET.eDevType.MarsIQ:
+                case LibENET.eDevType.MARS:
                     SQLUpdate = SQLUpdate + " WHERE [Serien-Nr MARS iQ] = @CID";
                     break;
-                case LibENET.eDevType.VTiQ:
+                case LibENET.eDevType.VTIQ:
                     SQLUpdate = SQLUpdate + " WHERE [Serien-Nr VTiQ] = @CID";
                     break;
-                case LibENET.eDevType.VMEiQ:
+                case LibENET.eDevType.PELTIER:
                     SQLUpdate = SQLUpdate + " WHERE [Serien-Nr] = @CID";
                     break;
                 default:
@@ -290,13 +290,13 @@ namespace Lib_IQ_EoL
             switch (cfg.DevType)
             {
 
-                case LibENET.eDevType.MarsIQ:
+                case LibENET.eDevType.MARS:
                     SQLUpdate = SQLUpdate + " WHERE [Serien-Nr MARS iQ] = @CID";
                     break;
-                case LibENET.eDevType.VTiQ:
+                case LibENET.eDevType.VTIQ:
                     SQLUpdate = SQLUpdate + " WHERE [Serien-Nr VTiQ] = @CID";
                     break;
-                case LibENET.eDevType.VMEiQ:
+                case LibENET.eDevType.PELTIER:
                     SQLUpdate = SQLUpdate + " WHERE [Serien-Nr] = @CID";
                     break;
                 default:

@@ -78,7 +78,7 @@ namespace Lib_IQ_EoL {
             XRect rect = new XRect(30, Y_St + (Y_step + 3) * Y_Line, page.Width - 30, 0);
             // The heading goes three rows below the last header row: with eight rows, 90 + 11 * 18
             // = 288. The zero-height rectangle centres the text on that Y.
-            gfx.DrawString("Torque Accuracy", new XFont("Segoe UI", 14, XFontStyle.Bold), XBrushes.Black, rect, XStringFormats.Center);
+            gfx.DrawString("Torque Accuracy", new XFont("Segoe UI", 14, XFontStyleEx.Bold), XBrushes.Black, rect, XStringFormats.Center);
 
             // Draw the result graph
             XImage image2 = XImage.FromFile(outPath);

@@ -102,7 +102,7 @@ namespace Lib_IQ_EoL
                 {
                     break;
                 }
-                SensData sensData = eNET.GetSensData(eDevType.Sensor);
+                SensData sensData = eNET.GetSensData(cfg.DevType);
                 // Ignores spaces and case, so "CalibTool" and "calib tool" both match.
                 if (sensData.szName.Replace(" ", "").ToLower() == CalibToolName.Replace(" ", "").ToLower())
                 {

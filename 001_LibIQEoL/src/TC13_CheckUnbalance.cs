@@ -69,9 +69,9 @@ namespace Lib_IQ_EoL
             plot.ClearGraph();
 
             InternalLogMsg("WARNING: Motor will turn with high speed. Do not touch the motor before the test ends!", eLogMsgColor.Indigo);
-            eNET.SetDeviceParameter(eDevPar.ecgtstest, 1);
+            eNET.SetDeviceParameter(eDevPar.RAWDATA, 1);
             await Task.Delay(20);
-            eNET.ChangeCorrection(eCorrections.T2, true);
+            eNET.ChangeCorrection(eCorrections.Friction, true);
             await Task.Delay(20);
 
             string Annotation = null;
@@ -193,13 +193,13 @@ namespace Lib_IQ_EoL
 
             this.InternalLogMsg("Waiting " + (WaitTime / 1000.0).ToString() + " seconds");
 
-            if (cfg.DevType == eDevType.eSS400)
+            if (cfg.DevType == eDevType.MARS)
             {
-                eNET.SetDeviceParameter(eDevPar.ecgtstest, 2.0);
+                eNET.SetDeviceParameter(eDevPar.RAWDATA, 2.0);
             }
             else
             {
-                eNET.SetDeviceParameter(eDevPar.ecgtstest, 4.0);
+                eNET.SetDeviceParameter(eDevPar.RAWDATA, 4.0);
             }
 
             UcGraph.SaveAsImage(plot, UnbalanceLog.Replace(".txt", ".png"), 1200, 800, 96);

@@ -123,7 +123,7 @@ namespace Lib_IQ_EoL
                     InternalLogMsg("Motor Temperature Before Calibration:" + b.fMotorTemp.ToString("F2"));
 
 
-                    eNET.SetDeviceParameter(LibENET.eDevPar.CTL_TEST, 1);
+                    eNET.SetDeviceParameter(LibENET.eDevPar.RAWDATA, 1);
 
 
                     // A friction timeout or friction failure does not stop the run. Test still
@@ -162,13 +162,13 @@ namespace Lib_IQ_EoL
 
             // CTL_TEST is set back on every path, including a failed calibration and a missing job
             // executable; only the value differs by device type.
-            if (cfg.DevType == LibENET.eDevType.MarsIQ)
+            if (cfg.DevType == LibENET.eDevType.MARS)
             {
-                eNET.SetDeviceParameter(LibENET.eDevPar.CTL_TEST, 2);
+                eNET.SetDeviceParameter(LibENET.eDevPar.RAWDATA, 2);
             }
             else
             {
-                eNET.SetDeviceParameter(LibENET.eDevPar.CTL_TEST, 4);
+                eNET.SetDeviceParameter(LibENET.eDevPar.RAWDATA, 4);
             }
             EndTestLog(retVal);
 
@@ -207,7 +207,7 @@ namespace Lib_IQ_EoL
 
                     InternalLogMsg("Motor Temperature Before Test:" + b.fMotorTemp.ToString("F2") + " Celcius");
 
-                    eNET.SetDeviceParameter(LibENET.eDevPar.CTL_TEST, 1);
+                    eNET.SetDeviceParameter(LibENET.eDevPar.RAWDATA, 1);
 
                     retVal = await Test(startInfo, isAirDevice, ExcelFileName);
 
@@ -238,13 +238,13 @@ namespace Lib_IQ_EoL
                 InternalLogMsg("Rheowin could not be found in location:" + startInfo.FileName, eLogMsgColor.Error);
             }
 
-            if (cfg.DevType == LibENET.eDevType.MarsIQ)
+            if (cfg.DevType == LibENET.eDevType.MARS)
             {
-                eNET.SetDeviceParameter(LibENET.eDevPar.CTL_TEST, 2);
+                eNET.SetDeviceParameter(LibENET.eDevPar.RAWDATA, 2);
             }
             else
             {
-                eNET.SetDeviceParameter(LibENET.eDevPar.CTL_TEST, 4);
+                eNET.SetDeviceParameter(LibENET.eDevPar.RAWDATA, 4);
             }
             EndTestLog(retVal);
 
@@ -349,7 +349,7 @@ namespace Lib_IQ_EoL
                     model.Device = "QUADELIN Viscotester iQ";
                     break;
 
-                case LibENET.eDevType.MarsIQ:
+                case LibENET.eDevType.MARS:
                     model.Device = "QUADELIN MARS iQ";
                     model.FirmwareVer3 = eNET.GetFWVersion(3);
 
@@ -406,7 +406,7 @@ namespace Lib_IQ_EoL
                     {
                         // Only an air-bearing MarsIQ has separate analog and PWM constants; an air
                         // VTIQ goes through the single-constant BALL path.
-                        if (isAirDevice && LibENET.eDevType.MarsIQ == devType)
+                        if (isAirDevice && LibENET.eDevType.MARS == devType)
                         {
                             // When results are loaded from an existing file, new constants are
                             // computed and stored in pars but not written to the device.
@@ -432,7 +432,7 @@ namespace Lib_IQ_EoL
 
             switch (devType)
             {
-                case LibENET.eDevType.MarsIQ:
+                case LibENET.eDevType.MARS:
                     if (isAirDevice)
                     {
                         if (TrueIfCalib)
@@ -532,7 +532,7 @@ namespace Lib_IQ_EoL
                     {
                         retVal = CheckCalib(listCalibData, isAirDevice);
 
-                        if (retVal == 0 & isAirDevice && cfg.DevType == LibENET.eDevType.MarsIQ)
+                        if (retVal == 0 & isAirDevice && cfg.DevType == LibENET.eDevType.MARS)
                         {
                             retVal = CheckAnalogPWMSwitchPoint(listCalibData);
                         }
@@ -1377,7 +1377,7 @@ namespace Lib_IQ_EoL
             }
 
             // Factors 4 to 6 are the analog friction set and are read only on MarsIQ.
-            if (cfg.DevType == LibENET.eDevType.MarsIQ)
+            if (cfg.DevType == LibENET.eDevType.MARS)
             {
                 if (!CompareVal(eNET.GetFrictionPar(4, cfg.DevType), cfg.tc7.FricAnalogAfactMax, cfg.tc7.FricAnalogAfactMin, "Friction A factor Analog", prec, true))
                 {

@@ -40,7 +40,7 @@ namespace Lib_IQ_EoL
             eNET.StopMotor();
             double motorInertBeforeTest = eNET.ReadMotorInertia();
             InternalLogMsg("Motor Inertia Before the Test:" + motorInertBeforeTest.ToString());
-            double SensIntertiaBeforeTest = eNET.GetSensData(eDevType.MARS_iQ).fI;
+            double SensIntertiaBeforeTest = eNET.GetSensData(cfg.DevType).fI;
             InternalLogMsg("Sensor Inertia Before the Test:" + SensIntertiaBeforeTest.ToString());
             // Parameter 5 stays zero unless a value within limits is written below.
             // MeasuredInertia records whatever is read at the end.

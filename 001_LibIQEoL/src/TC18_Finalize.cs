@@ -35,7 +35,7 @@ namespace Lib_IQ_EoL
 
             // Only MARS_iQ gets parameter 48 here. UpdateDefaultParameters writes the same value 2
             // for it.
-            if (cfg.DevType == LibENET.eDevType.MARS_iQ)
+            if (cfg.DevType == LibENET.eDevType.MARS)
             {
                 //mars EXT 1
                 eNET.SetDeviceParameter(48, 2); await Task.Delay(500);
@@ -49,7 +49,7 @@ namespace Lib_IQ_EoL
 
             // VISCOTESTER_iQ only. The value matches what UpdateDefaultParameters writes to
             // parameter 40.
-            if (cfg.DevType == LibENET.eDevType.VISCOTESTER_iQ)
+            if (cfg.DevType == LibENET.eDevType.VTIQ)
             {
                 //GK 40
                 eNET.SetDeviceParameter(40, 1); await Task.Delay(500);
@@ -100,7 +100,7 @@ namespace Lib_IQ_EoL
             int frictionCount = 3;
             int output = 20;
             int kalibParCount = 1;
-            if (cfg.DevType == LibENET.eDevType.MARS_iQ)
+            if (cfg.DevType == LibENET.eDevType.MARS)
             {
                 uPcount = 3;
                 frictionCount = 6;
@@ -152,7 +152,7 @@ namespace Lib_IQ_EoL
             replyText = eNET.ReadTMCAmp().ToString();
             InterfaceDB.WriteFieldBySerNo(cfg, cfg.SerialNo, "Amplitude TMC <MA> (Nm)", replyText);
 
-            if (cfg.DevType == LibENET.eDevType.MARS_iQ)
+            if (cfg.DevType == LibENET.eDevType.MARS)
             {
                 replyText = eNET.ReadDeviceParameter(54).ToString();
                 InterfaceDB.WriteFieldBySerNo(cfg, cfg.SerialNo, "Liftposition Offset <K54> (m)", replyText);

@@ -82,7 +82,7 @@ namespace Lib_IQ_EoL
             if (cfg.DevType == eDevType.VTIQ)
                 check = CheckTemperatureModuleVTIQ();
 
-            else if (cfg.DevType == eDevType.MARSIQ)
+            else if (cfg.DevType == eDevType.MARS)
                 check = CheckTemperatureModuleMARS();
 
             else InternalLogMsg("Device type must be either VTIQ or MARSIQ, other devices are not supported !");
@@ -90,7 +90,7 @@ namespace Lib_IQ_EoL
 
             // Each check runs only when the one before passed. The gap is checked on MARSIQ only.
             if (!check) check = CheckMeasGeo();
-            if (!check && cfg.DevType == eDevType.MARSIQ)
+            if (!check && cfg.DevType == eDevType.MARS)
                 check = CheckGap();
 
             if (check)
@@ -293,7 +293,7 @@ namespace Lib_IQ_EoL
         {
             bool retVal = true;
 
-            SensData data = eNET.GetSensData(eDevType.MARSIQ);
+            SensData data = eNET.GetSensData(eDevType.MARS);
 
             InternalLogMsg("Inserted Measuring Geometry Type:" + data.szName);
             InternalLogMsg("Inserted Measuring Geometry Serial No:" + data.szSerNum);
@@ -402,7 +402,7 @@ namespace Lib_IQ_EoL
 
                 if (tkn.IsCancellationRequested) break;
 
-                SensData s = eNET.GetSensData(eDevType.MARSIQ);
+                SensData s = eNET.GetSensData(eDevType.MARS);
 
                 if (s.szName.Contains(ToolPlatte) || s.szName.Contains("CC25"))
                 {

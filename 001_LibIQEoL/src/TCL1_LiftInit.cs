@@ -43,7 +43,7 @@ namespace Lib_IQ_EoL
             // Stop Motor and Move Hub Magnet to bottom
             eNET.StopMotor();
             await Task.Delay(250);
-            eNET.MoveHubMagnet(HubMagnetPos.HubDown);
+            eNET.MoveHubMagnet(HubMagnetPos.Down);
             await Task.Delay(250);
 
             // We are waiting for sensor identiifcation while showing the insert geometry window
@@ -185,7 +185,7 @@ namespace Lib_IQ_EoL
 
                 if (tkn.IsCancellationRequested) break;
 
-                SensData s = eNET.GetSensData(eDevType.MARSIQ);
+                SensData s = eNET.GetSensData(eDevType.MARS);
                 if (s.nTyp == 1)//Type 1 = Geometry
                 {
 

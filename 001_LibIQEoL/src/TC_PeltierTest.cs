@@ -654,7 +654,7 @@ namespace Lib_IQ_EoL
 
             InternalLogMsg("Writing the test results to the database...");
             // Set before the first InterfaceDB call, because every call below receives cfg.
-            cfg.DevType = LibENET.eDevType.TmPeltierPerformanceTest;
+            cfg.DevType = LibENET.eDevType.PELTIER;
             // A serial number not yet in the table gets a new row first. Failing to add it is the
             // only path that returns false. Results of the individual field writes are not
             // checked.

@@ -147,9 +147,9 @@ namespace Lib_IQ_EoL
                 TestData.DeltaTime = (TestData.AbsTime - stTime).TotalMilliseconds;
 
                 // Move Magnet Up, wait,  ave 5 torque values, check
-                await MoveMagnetAndWait(HubMagnetPos.HubMagUp, WaitTime);
+                await MoveMagnetAndWait(HubMagnetPos.Up, WaitTime);
                 eNET.SetSensorNone();
-                await CollectTorqueData(PointCntPerData, HubMagnetPos.HubMagUp, CollDataTime, TestData);
+                await CollectTorqueData(PointCntPerData, HubMagnetPos.Up, CollDataTime, TestData);
                 // Must be read before the down collection, which clears listTorques and refills it
                 // with the down samples. Average needs at least one sample.
                 double TorqAveMagnetUp = listTorques.Average();
@@ -160,23 +160,23 @@ namespace Lib_IQ_EoL
                 plot.UpdateChart();
                 // A missing name with the magnet up is recorded as removed. It does not fail the
                 // cycle.
-                SensData newDataPre = eNET.GetSensData(eDevType.dt_IQ1);
+                SensData newDataPre = eNET.GetSensData(cfg.DevType);
                 if (newDataPre.szName == "")
                 {
                     TestData.IsNewRemoved = true;
                 }
 
                 // Move Magnet Down, wait,  ave 5 torque values
-                await MoveMagnetAndWait(HubMagnetPos.HubMagDown, WaitTime * 3);
+                await MoveMagnetAndWait(HubMagnetPos.Down, WaitTime * 3);
                 // Down samples only go to the data file. Only the up average is checked against
                 // the limits.
-                await CollectTorqueData(PointCntPerData, HubMagnetPos.HubMagDown, CollDataTime, TestData);
+                await CollectTorqueData(PointCntPerData, HubMagnetPos.Down, CollDataTime, TestData);
 
                 eNET.StopMotor();
                 await Task.Delay(800);
 
                 // Read geo data, check for geo recog
-                SensData newDataPost = eNET.GetSensData(eDevType.dt_IQ1);
+                SensData newDataPost = eNET.GetSensData(cfg.DevType);
                 TestData.DetectedSensorName = newDataPost.szName;
                 if (newDataPost.szName != "")
                 {
@@ -221,7 +221,7 @@ namespace Lib_IQ_EoL
             // The PNG takes the data file name, e.g. Hubmagnet_Data.png, at 600×400 and 96 dpi.
             plot.SaveAsImage(HubmagnetLog.Replace(".txt", ".png"), 600, 400, 96);
             // Leaves the magnet down and the motor stopped after the last cycle.
-            eNET.SwitchMonitorMode(HubMagnetPos.HubMagDown);
+            eNET.SwitchMonitorMode(HubMagnetPos.Down);
             await Task.Delay(250);
             eNET.StopMotor();
             await Task.Delay(500);
@@ -237,7 +237,7 @@ namespace Lib_IQ_EoL
         /// </summary>
         public async Task<int> StartSlideTest(bool isSkip, int CycleCount)
         {
-            if (isSkip || cfg.DevType == eDevType.dt_IQ2)
+            if (isSkip || cfg.DevType == eDevType.VTIQ)
             {
                 LogSkipMsg();
                 return 0;
@@ -254,7 +254,7 @@ namespace Lib_IQ_EoL
             eNET.SetDeviceParameter(32, 1.0);
             eNET.RotationInit();
             await Task.Delay(2000);
-            SensData newData = eNET.GetSensData(eDevType.dt_IQ1);
+            SensData newData = eNET.GetSensData(cfg.DevType);
             if (newData.szName == "")
             {
                 InternalLogMsg("At the beginning Geo could not be detected! Test aborted.", eLogMsgColor.Error);
@@ -277,7 +277,7 @@ namespace Lib_IQ_EoL
                 // Radians to degrees, e.g. π/2 gives 90.0.
                 TestData.Position = eNET.GetBrData(cfg.DevType).fPhiAbs * 180.0 / Math.PI;
                 await Task.Delay(200);
-                newData = eNET.GetSensData(eDevType.dt_IQ1);
+                newData = eNET.GetSensData(cfg.DevType);
                 TestData.DetectedSensorName = newData.szName;
                 if (newData.szName != "")
                 {
@@ -361,28 +361,28 @@ namespace Lib_IQ_EoL
                 TestData.DeltaTime = (TestData.AbsTime - stTime).TotalMilliseconds;
 
                 // Move Magnet Up, wait,  ave 5 torque values, check
-                await MoveMagnetAndWait(HubMagnetPos.HubMagUp, WaitTime);
-                await CollectTorqueData(PointCntPerData, HubMagnetPos.HubMagUp, CollDataTime, TestData);
+                await MoveMagnetAndWait(HubMagnetPos.Up, WaitTime);
+                await CollectTorqueData(PointCntPerData, HubMagnetPos.Up, CollDataTime, TestData);
                 double TorqAveMagnetUp = listTorques.Average();
                 TestData.TrqAveUp = TorqAveMagnetUp;
 
                 plot.AddData(Rnd, TorqAveMagnetUp);
                 plot.UpdateChart();
-                SensData newDataPre = eNET.GetSensData(eDevType.dt_IQ1);
+                SensData newDataPre = eNET.GetSensData(cfg.DevType);
                 if (newDataPre.szName == "")
                 {
                     TestData.IsNewRemoved = true;
                 }
 
                 // Move Magnet Down, wait,  ave 5 torque values
-                await MoveMagnetAndWait(HubMagnetPos.HubMagDown, WaitTime * 3);
-                await CollectTorqueData(PointCntPerData, HubMagnetPos.HubMagDown, CollDataTime, TestData);
+                await MoveMagnetAndWait(HubMagnetPos.Down, WaitTime * 3);
+                await CollectTorqueData(PointCntPerData, HubMagnetPos.Down, CollDataTime, TestData);
 
                 eNET.StopMotor();
                 await Task.Delay(500);
 
                 // Read geo data, check for geo recog
-                SensData newData = eNET.GetSensData(eDevType.dt_IQ1);
+                SensData newData = eNET.GetSensData(cfg.DevType);
                 TestData.DetectedSensorName = newData.szName;
                 if (newData.szName != "")
                 {
@@ -425,13 +425,13 @@ namespace Lib_IQ_EoL
             plot.SaveAsImage(HubmagnetLog.Replace(".txt", ".png"), 600, 400, 96);
             // Mirrors the branch in MoveMagnetAndWait, so each device type is lowered the same way
             // it was raised.
-            if (cfg.DevType == eDevType.dt_M60)
+            if (cfg.DevType == eDevType.MARS60)
             {
-                eNET.MoveHubMagnetMARS60(HubMagnetPos.HubMagDown);
+                eNET.MoveHubMagnetMARS60(HubMagnetPos.Down);
             }
             else
             {
-                eNET.SwitchMonitorMode(HubMagnetPos.HubMagDown);
+                eNET.SwitchMonitorMode(HubMagnetPos.Down);
             }
             await Task.Delay(250);
             eNET.StopMotor();
@@ -524,7 +524,7 @@ namespace Lib_IQ_EoL
         private async Task<int> MoveMagnetAndWait(HubMagnetPos magPos, int WaitTime)
         {
             int Delays = 50;
-            if (cfg.DevType == eDevType.dt_M60)
+            if (cfg.DevType == eDevType.MARS60)
             {
                 eNET.MARS60_ResetRotBuffer();
                 await Task.Delay(100);
@@ -539,7 +539,7 @@ namespace Lib_IQ_EoL
             }
             await Task.Delay(500);
 
-            if (magPos == HubMagnetPos.HubMagUp)
+            if (magPos == HubMagnetPos.Up)
             {
                 // Up sequence: RotationInit, SetCrMode 1.0 for 500 ms, then 0.0 and a stop,
                 // RotationInit again, and SetCrMode 0.01 stays in effect during the wait.
@@ -598,7 +598,7 @@ namespace Lib_IQ_EoL
             listFn.Clear();
             listTorques.Clear();
 
-            if (magPos == HubMagnetPos.HubMagUp)
+            if (magPos == HubMagnetPos.Up)
             {
                 BR_Data inData = eNET.GetBrData(cfg.DevType);
                 double inPos = inData.fPhiAbs * 180.0 / Math.PI;
@@ -640,7 +640,7 @@ namespace Lib_IQ_EoL
         public void AddToChart(HubMagnetPos magPos)
         {
             var doubleDatas = Enumerable.Range(0, listTorques.Count).Select(s => (double)s).ToList();
-            if (magPos == HubMagnetPos.HubMagUp)
+            if (magPos == HubMagnetPos.Up)
             {
                 plot.AddDataList(plot.SeriesCount() - 2, doubleDatas, listTorques);
             }

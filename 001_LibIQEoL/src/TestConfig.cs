@@ -59,21 +59,21 @@ namespace Lib_IQ_EoL
 
         public Lib_IQ_EoL.Test_Cases.TC1_Params tc1 = new Lib_IQ_EoL.Test_Cases.TC1_Params();
         public Test_Cases.TC2_Params tc2 = new Test_Cases.TC2_Params();
-        public Test_Cases.TC3_Params tc3 = new Test_Cases.TC3_Params();
-        public Test_Cases.TC4_Params tc4 = new Test_Cases.TC4_Params();
-        public Test_Cases.TC5_Params tc5 = new Test_Cases.TC5_Params();
-        public Test_Cases.TC6_Params tc6 = new Test_Cases.TC6_Params();
-        public Test_Cases.TC7_Params tc7 = new Test_Cases.TC7_Params();
-        public Test_Cases.TC8_Params tc8 = new Test_Cases.TC8_Params();
-        public Test_Cases.TC9_Params tc9 = new Test_Cases.TC9_Params();
-        public Test_Cases.TC10_Params tc10 = new Test_Cases.TC10_Params();
-        public Test_Cases.TC11_Params tc11 = new Test_Cases.TC11_Params();
-        public Test_Cases.TC12_Params tc12 = new Test_Cases.TC12_Params();
-        public Test_Cases.TC13_Params tc13 = new Test_Cases.TC13_Params();
-        public Test_Cases.TC14_Params tc14 = new Test_Cases.TC14_Params();
-        public Test_Cases.TC15_Params tc15 = new Test_Cases.TC15_Params();
-        public Test_Cases.TC16_Params tc16 = new Test_Cases.TC16_Params();
-        public Test_Cases.TC_Pelt_Params tcPelt = new Test_Cases.TC_Pelt_Params();
+        public TC3_Params tc3 = new TC3_Params();
+        public TC4_Params tc4 = new TC4_Params();
+        public TC5_Params tc5 = new TC5_Params();
+        public TC6_Params tc6 = new TC6_Params();
+        public TC7_Params tc7 = new TC7_Params();
+        public TC8_Params tc8 = new TC8_Params();
+        public TC9_Params tc9 = new TC9_Params();
+        public TC10_Params tc10 = new TC10_Params();
+        public TC11_Params tc11 = new TC11_Params();
+        public TC12_Params tc12 = new TC12_Params();
+        public TC13_Params tc13 = new TC13_Params();
+        public TC14_Params tc14 = new TC14_Params();
+        public TC15_Params tc15 = new TC15_Params();
+        public TC16_Params tc16 = new TC16_Params();
+        public TC_Pelt_Params tcPelt = new TC_Pelt_Params();
 
         public string TestResultPath = "";
         public string TestResultPathVTIQ = "";
@@ -293,7 +293,7 @@ namespace Lib_IQ_EoL
             {
                 // Attempt to get a list of security permissions from the folder. 
                 // This will raise an exception if the path is read only or do not have access to view the permissions. 
-                Directory.GetAccessControl(folderPath);
+                new DirectoryInfo(folderPath).GetAccessControl();
                 return true;
             }
             catch (UnauthorizedAccessException)
@@ -351,8 +351,8 @@ namespace Lib_IQ_EoL
             {
                 // Any other device type gives an empty path.
                 if (devType == eDevType.VTIQ) return this.DatabaseVTIQPath;
-                else if (devType == eDevType.TEMP_MODULE) return DatabaseTempModulesPath;
-                else if (devType == eDevType.MAR_IQ) return this.DatabaseMARSIQPath;
+                else if (devType == eDevType.PELTIER) return DatabaseTempModulesPath;
+                else if (devType == eDevType.MARS) return this.DatabaseMARSIQPath;
 
                 else return "";
             }
@@ -397,7 +397,7 @@ namespace Lib_IQ_EoL
 
             //Get Fric calib parameter limits depends on the device type
 
-            if (dType == eDevType.MAR_IQ)
+            if (dType == eDevType.MARS)
             {
                 // The type-specific limits are copied into the common FricAIR fields. TEMP_MODULE
                 // leaves whatever the previous type copied.
@@ -424,7 +424,7 @@ namespace Lib_IQ_EoL
 
                 db_Result = EoL_DB_Pars.Get_EoL_Pars_VTIQ();
             }
-            else if (dType == eDevType.TEMP_MODULE)
+            else if (dType == eDevType.PELTIER)
             {
                 db_Result = EoL_DB_Pars.Get_EoL_Pars_TempModule();
             }
@@ -436,7 +436,7 @@ namespace Lib_IQ_EoL
 
             // MAR_IQ gives 15 whatever IsAirDevice says. Otherwise an air device gives 15 and a
             // ball device gives 50.
-            if (DevType == eDevType.MAR_IQ)
+            if (DevType == eDevType.MARS)
                 retVal = OilCalib_MaxPWMTrq_MIQ_AIR;
             else if (IsAirDevice == true)
                 retVal = OilCalib_MaxPWMTrq_VTIQ_AIR;

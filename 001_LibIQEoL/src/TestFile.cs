@@ -141,7 +141,7 @@ namespace Lib_IQ_EoL
                 savePath = cfg.TestResultPathVTIQ;
             }
 
-            if (cfg.DevType == eDevType.TEMP_MODULE)
+            if (cfg.DevType == eDevType.PELTIER)
             {
                 savePath = cfg.TestResultP_PELTIER;
             }
@@ -165,7 +165,7 @@ namespace Lib_IQ_EoL
 
 
             // PELTIER replaces AIR or BALL for temperature modules regardless of IsAirDevice.
-            if (cfg.DevType == eDevType.TEMP_MODULE)
+            if (cfg.DevType == eDevType.PELTIER)
                 devTypeStr = "PELTIER";
 
 

@@ -24,7 +24,7 @@ namespace Lib_IQ_EoL
         {
             InitializeComponent();
             DevType = devType;
-            if (devType == LibENET.eDevType.VTIQ_F00x)
+            if (devType == LibENET.eDevType.VTIQ)
             {
                 imDevice.Source = new System.Windows.Media.Imaging.BitmapImage(new System.Uri("/Lib_IQ_EoL;component/Resources/Barcode_VTIQ.png", System.UriKind.Relative));
             }

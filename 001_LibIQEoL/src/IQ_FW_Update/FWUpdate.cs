@@ -118,7 +118,7 @@ namespace IQ_FW_Update
                     sender.Connect(DeviceIP, DevicePort);
                     // Taken after Connect, so it is the address of the interface the connection
                     // actually uses.
-                    ourIpAddress = FWUpd_TIVA.GetIPAddressFromEndPoint(sender.LocalEndPoint);
+                    ourIpAddress = GetIPAddressFromEndPoint(sender.LocalEndPoint);
 
                     Console.WriteLine("Socket connected to {0}", sender.RemoteEndPoint.ToString());
 
@@ -128,12 +128,12 @@ namespace IQ_FW_Update
 
                     if (fwType == FW_Type.MICRO1_TIVA)
                     {
-                        remoteIpAddress = FWUpd_TIVA.GetIPAddressFromEndPoint(sender.RemoteEndPoint);
+                        remoteIpAddress = GetIPAddressFromEndPoint(sender.RemoteEndPoint);
                         string macAddress = GetMacAddress(remoteIpAddress);
 
                         SendFWUploadStartMsg(sender);
 
-                        retVal = FWUpd_TIVA.TIVA_FW_Update(sender, fileName, macAddress);
+                        retVal = SendWithDLL(sender, fileName, macAddress);
                     }
                     else if (fwType == FW_Type.MICRO2_DSP || fwType == FW_Type.MICRO3_HMI)
                     {
@@ -441,6 +441,14 @@ namespace IQ_FW_Update
                                               UInt32 ulPCIpAddr,
                                               [MarshalAs(UnmanagedType.LPStr)] string pucStellarisMACAddr,
                                               char ucControllerTyp);
+
+        /// <summary>
+        /// The IPv4 address in network byte order, as SendARP and the bootloader DLL take it.
+        /// </summary>
+        private static UInt32 GetIPAddressFromEndPoint(EndPoint endPoint)
+        {
+            return BitConverter.ToUInt32(((IPEndPoint)endPoint).Address.GetAddressBytes(), 0);
+        }
 
         private static bool SendWithDLL(Socket socket, string fileName, string macAddress)
         {

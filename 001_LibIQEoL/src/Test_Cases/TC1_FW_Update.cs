@@ -61,7 +61,7 @@ namespace Lib_IQ_EoL.Test_Cases
 
             int retVal = 1;
 
-            if (cfg.DevType == LibENET.eDevType.MIQ)
+            if (cfg.DevType == LibENET.eDevType.MARS)
             {
                 retVal = await StartMIQ();
             }
@@ -489,7 +489,7 @@ namespace Lib_IQ_EoL.Test_Cases
             tc1Pars.Vers_FW1 = strFW1_Version;
             tc1Pars.Vers_FW2 = strFW2_Version;
             
-            if(devType == LibENET.eDevType.MIQ)
+            if(devType == LibENET.eDevType.MARS)
             {
                 string strFW3_Version = eNET.GetFWVersion(3);
                 InternalLogMsg(strBefAft + " Update FW3 Version: " + strFW3_Version);

@@ -13,8 +13,7 @@ using OxyPlot.Annotations;
 using System.Windows.Media.Media3D;
 using OxyPlot.Axes;
 using OxyPlot.Wpf;
-using static Lib_IQ_EoL.Test_Cases.TCx_SN_Determination;
-using static Lib_IQ_EoL.Test_Cases.TC_Base;
+using static Lib_IQ_EoL.TC_Base;
 using System.Security.Cryptography;
 using System.Drawing;
 
@@ -65,7 +64,7 @@ namespace Lib_IQ_EoL.Test_Cases
             {
                 string job_file = Path.Combine(JobFileFolder, "AMC_Calib_CC25.rwj");
                 string test_file = Path.Combine(JobFileFolder, "AMC_Test_CC25.rwj");
-                if (eNET.GetSensData(eDevType.Air).szName.Contains("P35"))
+                if (eNET.GetSensData(eDevType.MARS).szName.Contains("P35"))
                 {
                     job_file = Path.Combine(JobFileFolder, "AMC_Calib_P35.rwj");
                     test_file = Path.Combine(JobFileFolder, "AMC_Test_P35.rwj");
@@ -100,10 +99,10 @@ namespace Lib_IQ_EoL.Test_Cases
             // The calibration job must record torque with the AMC (DSP) correction off, so the
             // ripple is measured uncorrected; friction and TMC corrections stay on.
             eNET.SendIsPWMOnly(false);
-            eNET.SetDeviceParameter(eDevPar.ACTT_Mode, 1);
+            eNET.SetDeviceParameter(eDevPar.RAWDATA, 1);
             InternalLogMsg("Switch OFF existing AMC correction...");
-            eNET.ChangeCorrection(eCorrections.DSP, false);
-            eNET.ChangeCorrection(eCorrections.FM, true);
+            eNET.ChangeCorrection(eCorrections.AMC, false);
+            eNET.ChangeCorrection(eCorrections.Friction, true);
             eNET.ChangeCorrection(eCorrections.TMC, true);
 
             CancellationTokenSource cancel_token_source = new CancellationTokenSource();
@@ -150,12 +149,12 @@ namespace Lib_IQ_EoL.Test_Cases
             eNET.SendTIVA_AMC_Params_ToDSP();
             await Task.Delay(500);
             InternalLogMsg("Starting the test after calibration");
-            if(cfg.DevType == eDevType.Air) { eNET.SetDeviceParameter(eDevPar.ACTT_Mode, 2); }
-            else { eNET.SetDeviceParameter(eDevPar.ACTT_Mode, 4); }
+            if(cfg.DevType == eDevType.MARS) { eNET.SetDeviceParameter(eDevPar.RAWDATA, 2); }
+            else { eNET.SetDeviceParameter(eDevPar.RAWDATA, 4); }
             InternalLogMsg("Switch ON AMC correction...");
-            eNET.ChangeCorrection(eCorrections.DSP, true);
+            eNET.ChangeCorrection(eCorrections.AMC, true);
             InternalLogMsg("Switch ON friction correction...");
-            eNET.ChangeCorrection(eCorrections.FM, true);
+            eNET.ChangeCorrection(eCorrections.Friction, true);
             InternalLogMsg("Switch ON TMC correction...");
             eNET.ChangeCorrection(eCorrections.TMC, true);
 
@@ -183,7 +182,7 @@ namespace Lib_IQ_EoL.Test_Cases
             #region reset motor to normal state
             // Leave the motor in mixed mode with AMC correction on.
             eNET.SendIsPWMOnly(false);
-            eNET.ChangeCorrection(eCorrections.DSP, true);
+            eNET.ChangeCorrection(eCorrections.AMC, true);
             #endregion
 
             return retVal;

@@ -1,6 +1,4 @@
-using Lib_IQ_EoL.USB_Monitoring;
 using MathNet.Numerics;
-using ModBus_Test;
 using OxyPlot;
 using OxyPlot.Annotations;
 using System;
@@ -69,13 +67,13 @@ namespace Lib_IQ_EoL.Test_Cases
             var jobFileCalib = Path.Combine(baseLoc, "PWM_TMC_Calib_CC25.rwj");
             var jobFileTest = Path.Combine(baseLoc, "PWM_TMC_Test_CC25.rwj");
 
-            if (eNET.GetSensData(LibENET.eDevType.AUX1).szName.Contains("P35") == true)
+            if (eNET.GetSensData(LibENET.eDevType.MARS).szName.Contains("P35") == true)
             {
                 jobFileCalib = Path.Combine(baseLoc, "PWM_TMC_Calib_P35.rwj");
                 jobFileTest = Path.Combine(baseLoc, "PWM_TMC_Test_P35.rwj");
             }
 
-            if (cfg.DevType == LibENET.eDevType.AUX2)
+            if (cfg.DevType == LibENET.eDevType.VTIQ)
             {
                 jobFileCalib = jobFileCalib.Replace("RheowinJobs", "RheowinJobs_VTIQ");
                 jobFileTest = jobFileTest.Replace("RheowinJobs", "RheowinJobs_VTIQ");
@@ -122,14 +120,14 @@ namespace Lib_IQ_EoL.Test_Cases
             InternalLogMsg(" * Starting PWM TMC Correction *");
             InternalLogMsg("Switching to PWM only mode...");
             eNET.SendIsPWMOnly(true);
-            eNET.SetDeviceParameter(LibENET.eDevPar.LabView2DSP_Command, 1);
+            eNET.SetDeviceParameter(LibENET.eDevPar.RAWDATA, 1);
             InternalLogMsg("Switch OFF existing PWM TMC correction...");
 
             // Both corrections are off during the calibration run, so the recorded torque is raw
             // motor torque and the old correction does not end up in the new table.
-            eNET.ChangeCorrection(LibENET.eCorrections.TMC_PWM, false);
+            eNET.ChangeCorrection(LibENET.eCorrections.PWM_TMC, false);
             InternalLogMsg("Switch OFF existing friction correction, so we can get directly motor torque...");
-            eNET.ChangeCorrection(LibENET.eCorrections.FRICT, false);
+            eNET.ChangeCorrection(LibENET.eCorrections.Friction, false);
 
             var cts = new CancellationTokenSource();
 
@@ -192,19 +190,19 @@ namespace Lib_IQ_EoL.Test_Cases
             await Task.Delay(500);
 
             InternalLogMsg("Starting the test after calibration");
-            if (cfg.DevType == LibENET.eDevType.AUX1)
+            if (cfg.DevType == LibENET.eDevType.MARS)
             {
-                eNET.SetDeviceParameter(LibENET.eDevPar.LabView2DSP_Command, 2);
+                eNET.SetDeviceParameter(LibENET.eDevPar.RAWDATA, 2);
             }
             else
             {
-                eNET.SetDeviceParameter(LibENET.eDevPar.LabView2DSP_Command, 4);
+                eNET.SetDeviceParameter(LibENET.eDevPar.RAWDATA, 4);
             }
 
             InternalLogMsg("Switch ON existing PWM TMC correction...");
-            eNET.ChangeCorrection(LibENET.eCorrections.TMC_PWM, true);
+            eNET.ChangeCorrection(LibENET.eCorrections.PWM_TMC, true);
             InternalLogMsg("Switch ON existing friction correction...");
-            eNET.ChangeCorrection(LibENET.eCorrections.FRICT, true);
+            eNET.ChangeCorrection(LibENET.eCorrections.Friction, true);
 
             InternalLogMsg("Running the job file:" + testFile);
 
@@ -236,7 +234,7 @@ namespace Lib_IQ_EoL.Test_Cases
 
             eNET.SendIsPWMOnly(false);
 
-            eNET.ChangeCorrection(LibENET.eCorrections.TMC_PWM, true);
+            eNET.ChangeCorrection(LibENET.eCorrections.PWM_TMC, true);
 
             return retVal;
         }

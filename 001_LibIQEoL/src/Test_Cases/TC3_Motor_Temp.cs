@@ -91,7 +91,7 @@ namespace Lib_IQ_EoL.Test_Cases
             if (cfg.IsAirDevice == true)
                 WaitTotal = (int)(pars.RefSeachAIRTimeout * 1000);
 
-            if (cfg.DevType == LibENET.eDevType.AUX2)
+            if (cfg.DevType == LibENET.eDevType.VTIQ)
             {
                 // AUX2 checks the boot flags before the status wait and again after it.
                 retVal = CheckBootErrors();
@@ -101,7 +101,7 @@ namespace Lib_IQ_EoL.Test_Cases
 
             // A fan connection state of 0 on AUX1 fails and asks the operator to plug in the test
             // adapter.
-            if (retVal == 0 && cfg.DevType == LibENET.eDevType.AUX1 && eNET.GetFanConnectionState() == 0)
+            if (retVal == 0 && cfg.DevType == LibENET.eDevType.MARS && eNET.GetFanConnectionState() == 0)
             {
                 retVal = 1;
                 InternalLogMsg("Bitte AUX1 Testadapter (609-0930)  rein stecken und noch mal versuchen!", eLogMsgColor.Error);
@@ -122,7 +122,7 @@ namespace Lib_IQ_EoL.Test_Cases
                 InternalLogMsg("Diagnose R_EC Answer : " + diagRReadback);
             }
 
-            if (cfg.DevType == LibENET.eDevType.AUX2 && retVal == 0)
+            if (cfg.DevType == LibENET.eDevType.VTIQ && retVal == 0)
             {
                 // The value is read twice with a 100 ms gap. Only the second answer is kept.
                 var ss = eNET.GetTempDevType();
@@ -188,7 +188,7 @@ namespace Lib_IQ_EoL.Test_Cases
                     if (CompareVal(s, pars.MotorTempMax, pars.MotorTempMin, "Motor Temperature", "F3"))
                     {
                         // in case of AUX 1, we have 2 additional sensors to check both located left and right of the bearing on fan tube...
-                        if (cfg.DevType == LibENET.eDevType.AUX1)
+                        if (cfg.DevType == LibENET.eDevType.MARS)
                         {
                             bool vr1 = CompareVal(stp.fT1Fn, pars.MotorTempMax, pars.MotorTempMin, "Outer Ring FN", "F3");
                             bool ve1 = CompareVal(stp.fT2Fn, pars.MotorTempMax, pars.MotorTempMin, "Inner Ring FN", "F3");

@@ -171,7 +171,7 @@ namespace Lib_IQ_EoL.Test_Cases
 			int retVal = 1;
 
 			// If there is no geo
-			if (this.eNET.GetSensData(LibENET.eDevType.Kuert).szName == "")
+			if (this.eNET.GetSensData(cfg.DevType).szName == "")
 			{
 				retVal = 0;
 			}
@@ -224,7 +224,7 @@ namespace Lib_IQ_EoL.Test_Cases
 
 				await Task.Delay(QueryWaitTime);
 				
-				if (this.eNET.GetSensData(LibENET.eDevType.Kuert).szName == "")
+				if (this.eNET.GetSensData(cfg.DevType).szName == "")
 				{
 					retVal = 0;
 					InternalLogMsg("No measurement geometry detected, continuing ...");

@@ -107,9 +107,9 @@ namespace Lib_IQ_EoL.Test_Cases
                     {
                         switch (cfg.DevType)
                         {
-                            case eDevType.NDIQ:
+                            case eDevType.Unknown:
                                 break;
-                            case eDevType.MIQ: // MIQ has the Upper Temp. measured by BUS
+                            case eDevType.MARS: // MIQ has the Upper Temp. measured by BUS
                                 if (CompareVal(tempDAta.ZH2_fTemp, pars.TempMaxUpper, pars.TempMinUpper, "Upper Temp. Module Temperature"))
                                 {
                                     listUpperVals.Add(tempDAta.ZH2_fTemp);
@@ -157,9 +157,9 @@ namespace Lib_IQ_EoL.Test_Cases
                 this.eNET.SetDeviceParameter(37, avgLowerTemp);
                 switch (cfg.DevType)
                 {
-                    case eDevType.NDIQ:
+                    case eDevType.Unknown:
                         break;
-                    case eDevType.MIQ: // MIQ has the Upper Temp. measured by BUS
+                    case eDevType.MARS: // MIQ has the Upper Temp. measured by BUS
                         double avgUpperTemp = listUpperVals.Average();
                         InternalLogMsg("Setting Upper temperature module offset: " + avgUpperTemp.ToString("F5"));
                         this.eNET.SetDeviceParameter(38, avgUpperTemp);
@@ -252,7 +252,7 @@ namespace Lib_IQ_EoL.Test_Cases
             sp.HorizontalAlignment = HorizontalAlignment.Stretch;
             sp.VerticalAlignment = VerticalAlignment.Stretch;
             string strLabel = "Bitte schließen Sie die Temperatursimulator !" + Environment.NewLine;
-            if (cfg.DevType == eDevType.MIQ)
+            if (cfg.DevType == eDevType.MARS)
             {
                 strLabel += "Beide untere und obere Verbindung !" + Environment.NewLine;
             }

@@ -45,7 +45,7 @@ namespace Lib_IQ_EoL.Test_Cases
 
             StartTestLog();
 
-            if (eNET.GetSensData(eDevType.RheoApp).szName != "")
+            if (eNET.GetSensData(eDevType.MARS).szName != "")
             {
                 InternalLogMsg("REMOVE GEOMETRY");
             }

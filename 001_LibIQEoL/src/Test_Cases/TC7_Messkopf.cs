@@ -175,7 +175,7 @@ namespace Lib_IQ_EoL.Test_Cases
             List<DataPoint> LowCorrCurvePWM;
             List<DataPoint> LowCorrCurveAnalog;
 
-            if (cfg.DevType == eDevType.RheoApp)
+            if (cfg.DevType == eDevType.MARS)
             {
                 double aAna = eNET.GetFrictionPar(4, cfg.DevType);
                 double bAna = eNET.GetFrictionPar(5, cfg.DevType);
@@ -216,7 +216,7 @@ namespace Lib_IQ_EoL.Test_Cases
                 ucPlot.AddLineSeries("Friction PWM", eAxis.Left, true, OxyPlot.LineStyle.Solid, OxyPlot.MarkerType.None, 5);
                 ucPlot.AddDataList(LowCorrCurvePWM);
             }
-            else if (cfg.DevType == eDevType.Instrument)
+            else if (cfg.DevType == eDevType.VTIQ)
             {
                 LowCorrCurvePWM = GetLowSpeedCorrCurve(aPWM, bPWM, cPWM, 450);
                 ucPlot.AddLineSeries("Friction PWM", eAxis.Left, true, OxyPlot.LineStyle.Solid, OxyPlot.MarkerType.None, 5);

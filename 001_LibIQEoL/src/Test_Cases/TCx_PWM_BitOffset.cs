@@ -63,10 +63,10 @@ namespace Lib_IQ_EoL.Test_Cases
 
             switch (cfg.DevType)
             {
-                case eDevType.eRheo:
+                case eDevType.MARS:
                     filePath += @"RheowinJobs\";
                     break;
-                case eDevType.eVT:
+                case eDevType.VTIQ:
                     filePath += @"RheowinJobs_VTIQ\";
                     break;
             }
@@ -124,13 +124,13 @@ namespace Lib_IQ_EoL.Test_Cases
             eNET.SendIsPWMOnly(true);
             await Task.Delay(5);
 
-            eNET.ChangeCorrection(eCorrections.ePWM, true);
+            eNET.ChangeCorrection(eCorrections.PWM_TMC, true);
             await Task.Delay(5);
 
-            eNET.ChangeCorrection(eCorrections.eHW, true);
+            eNET.ChangeCorrection(eCorrections.PWM_BitOffset, true);
             await Task.Delay(5);
 
-            eNET.ChangeCorrection(eCorrections.eSW, false);
+            eNET.ChangeCorrection(eCorrections.Friction, false);
             await Task.Delay(5);
 
             InternalLogMsg(" * Starting PWM 4th Harmonic Test *");
@@ -162,7 +162,7 @@ namespace Lib_IQ_EoL.Test_Cases
             eNET.SendIsPWMOnly(false);
             await Task.Delay(5);
 
-            eNET.ChangeCorrection(eCorrections.eSW, true);
+            eNET.ChangeCorrection(eCorrections.Friction, true);
 
             return retVal;
         }

@@ -65,15 +65,15 @@ namespace Lib_IQ_EoL.Test_Cases
             string JobLoc = @"Resources\";
             switch (cfg.DevType)
             {
-                case eDevType.RheoApp:
+                case eDevType.MARS:
                     JobLoc += @"RheowinJobs\";
                     break;
-                case eDevType.Instrument:
+                case eDevType.VTIQ:
                     JobLoc += @"RheowinJobs_VTIQ\";
                     break;
                 // Any device type other than RheoApp uses the instrument job folder.
                 default:
-                case eDevType.NoDevice:
+                case eDevType.Unknown:
                     JobLoc += @"RheowinJobs_VTIQ\";
                     break;
             }
@@ -145,7 +145,7 @@ namespace Lib_IQ_EoL.Test_Cases
             pngName = Path.Combine(di_temp.FullName, f_info);
             UcGraph.SaveAsImage(ucPlot, pngName, 1200, 800);
 
-            if(retVal == 0 && cfg.DevType == eDevType.Instrument)
+            if(retVal == 0 && cfg.DevType == eDevType.VTIQ)
             {
                 string diagRet = eNET.GetDiagnose();
                 InternalLogMsg("Diagnose R_EC Answer : " + diagRet);
