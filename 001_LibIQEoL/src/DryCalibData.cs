@@ -103,7 +103,7 @@ namespace Lib_IQ_EoL
 
             if(isAirDevice)
             {
-                iLength = signal.Count - this.pars.NoOfPointsInEndToThrow_AIR;
+                iLength = signal.Count - iStart - this.pars.NoOfPointsInEndToThrow_AIR;
             }
             else
             {
@@ -113,7 +113,7 @@ namespace Lib_IQ_EoL
 
 
             // A ramp that is too short gives null, not an empty list.
-            if (signal.Count > iStart + this.pars.NoOfPointsInEndToThrow)
+            if (iLength > 0)
                 return signal.GetRange(iStart, iLength);
             else
                 return null;

@@ -104,7 +104,7 @@ namespace Lib_IQ_EoL
                 }
                 SensData sensData = eNET.GetSensData(cfg.DevType);
                 // Ignores spaces and case, so "CalibTool" and "calib tool" both match.
-                if (sensData.szName.Replace(" ", "").ToLower() == CalibToolName.Replace(" ", "").ToLower())
+                if (sensData.szName.Replace(" ", "").ToLower() == CalibToolName.Replace(" ", "").ToLower() && GetToolPropertiesFromDatabase(sensData.szSerNum))
                 {
                     InternalLogMsg("Calib tool detected with serial no:" + sensData.szSerNum);
                     ChangeLabelText(lbl, "Geometry is IN...");

@@ -170,7 +170,7 @@ namespace Lib_IQ_EoL
             }
 
             this.InternalLogMsg("Slowing down ...");
-            float CrntSpd = eNET.GetBrData(cfg.DevType).fOmega;
+            float CrntSpd = (float)(eNET.GetBrData(cfg.DevType).fOmega * 30 / Math.PI);
 
             // Ten steps of a tenth of the current speed, 500 ms apart. The last setpoint is one
             // tenth of the start value (1500 ends at 150) before SetCrMode(0).

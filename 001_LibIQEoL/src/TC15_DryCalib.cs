@@ -421,7 +421,7 @@ namespace Lib_IQ_EoL
             }
             else
             {
-                InternalLogMsg("File could not be found:" + startInfo.Arguments);
+                InternalLogMsg("File could not be found:" + jobFileName);
             }
             return retVal;
         }

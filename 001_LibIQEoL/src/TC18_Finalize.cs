@@ -6,7 +6,7 @@ namespace Lib_IQ_EoL
 {
     /// <summary>
     /// Last end-of-line step. It writes the final device settings and service dates, then logs
-    /// parameters 0 to 59 and the HMI diagnosis.
+    /// parameters 0 to 59 and the HMI diagnosis, and writes the results to the database.
     /// </summary>
     public class TC18_Finalize : TC_Base
     {
@@ -81,6 +81,7 @@ namespace Lib_IQ_EoL
                 InternalLogMsg("ERROR : HMI RESETS ARE DETECTED. CHECK HMI KABEL SHIELDING", eLogMsgColor.Error);
             }
 
+            UpdateDatabank();
             EndTestLog(retVal);
             return retVal;
         }
@@ -150,7 +151,7 @@ namespace Lib_IQ_EoL
             InterfaceDB.WriteFieldBySerNo(cfg, cfg.SerialNo, "Massenträgheitsmoment <K5> (kg*m²)", replyText);
 
             replyText = eNET.ReadTMCAmp().ToString();
-            InterfaceDB.WriteFieldBySerNo(cfg, cfg.SerialNo, "Amplitude TMC <MA> (Nm)", replyText);
+            InterfaceDB.WriteFieldBySerNo(cfg, cfg.SerialNo, cfg.DevType == LibENET.eDevType.MARS ? "Amplitude TMC <MA> (Nm)" : "Amplitude TMC<MA>(Nm)", replyText);
 
             if (cfg.DevType == LibENET.eDevType.MARS)
             {
@@ -175,7 +176,7 @@ namespace Lib_IQ_EoL
             else
             {
                 replyText = eNET.GetElectricalAngle(1);
-                InterfaceDB.WriteFieldBySerNo(cfg, cfg.SerialNo, "Magnetposition <M1> (rad)", replyText);
+                InterfaceDB.WriteFieldBySerNo(cfg, cfg.SerialNo, "Magnetposition<M1>(rad)", replyText);
             }
 
         }

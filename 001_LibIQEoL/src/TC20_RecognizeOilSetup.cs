@@ -155,7 +155,7 @@ namespace Lib_IQ_EoL
                 // logs 4, 3, 2, 1.
                 for (int i = 1; i < cfg.WaitTimeOilCalib; i++)
                 {
-                    InternalLogMsg("Waiting for " + (5 - i) + " more minutes for temperature to stabilize..");
+                    InternalLogMsg("Waiting for " + (cfg.WaitTimeOilCalib - i) + " more minutes for temperature to stabilize..");
                     await Task.Delay(60000);
                 }
 

@@ -230,11 +230,11 @@ namespace Lib_IQ_EoL
             if (theIndex >= 0)
             {
                 // Uses the SeriesList index on plot.Model.Series, which relies on the pairing.
-                StairStepSeries curSerie = (StairStepSeries)plot.Model.Series[theIndex];
-                if (curSerie.Points.Count > 0)
+                List<CalibPoint> curPoints = SeriesList[theIndex].ListDataPoints;
+                if (curPoints.Count > 0)
                 {
-                    double maxY = curSerie.Points.Max(t => t.Y);
-                    double minY = curSerie.Points.Min(t => t.Y);
+                    double maxY = curPoints.Max(t => t.Y);
+                    double minY = curPoints.Min(t => t.Y);
                     double difY = maxY - minY;
                     double maxZoom = maxY + difY * 0.05;
                     double minZoom = minY - difY * 0.05;
@@ -247,8 +247,8 @@ namespace Lib_IQ_EoL
                         plot.Model.Axes[1].Maximum = maxZoom;
                         plot.Model.Axes[1].Minimum = minZoom;
 
-                        double maxX = curSerie.Points.Max(t => t.X);
-                        double minX = curSerie.Points.Min(t => t.X);
+                        double maxX = curPoints.Max(t => t.X);
+                        double minX = curPoints.Min(t => t.X);
                         plot.Model.Axes[0].Maximum = maxX;
                         plot.Model.Axes[0].Minimum = minX;
                     }

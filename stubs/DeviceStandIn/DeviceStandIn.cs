@@ -256,7 +256,7 @@ namespace DeviceStandIn
         void Advance()
         {
             DateTime now = DateTime.Now;
-            phiAbs += omega * (now - motorSince).TotalSeconds;
+            phiAbs = (phiAbs + omega * (now - motorSince).TotalSeconds) % (2 * Math.PI);
             motorSince = now;
             liftPos = Math.Min(LiftBottom, Math.Max(LiftTop, liftPos + liftSpeed * (now - liftSince).TotalSeconds));
             if ((liftPos == LiftTop && liftSpeed < 0) || (liftPos == LiftBottom && liftSpeed > 0)) liftSpeed = 0;
@@ -300,8 +300,8 @@ namespace DeviceStandIn
 
         string TempModule()
         {
-            if (DevType == eDevType.PELTIER) return "TM-PE-C-V1.2";
-            return DevType == eDevType.MARS ? "TP:K2TP-P35-12|TP:----" : "TP:K2TP-P35-12";
+            if (DevType == eDevType.PELTIER) return "TM-PE-P-V1.0";
+            return DevType == eDevType.MARS ? "TP:K2TP-P15-12|TP:----" : "TP:K2TP-P15-12";
         }
 
         double Temperature() { return tempControl ? tempSet : 20.0; }

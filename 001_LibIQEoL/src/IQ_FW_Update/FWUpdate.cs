@@ -386,12 +386,12 @@ namespace IQ_FW_Update
 
             if (fwType == FW_Type.MICRO2_DSP)
             {
-                QueryString = "R_UM";
+                QueryString = "R_UM\r";
                 AcceptString = "UM2\r";
             }
             else if (fwType == FW_Type.MICRO3_HMI)
             {
-                QueryString = "R HU";
+                QueryString = "R HU\r";
                 AcceptString = "HU0\r";
             }
             else if (fwType == FW_Type.HMI_ZIP)
