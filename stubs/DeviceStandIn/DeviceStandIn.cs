@@ -152,12 +152,12 @@ namespace DeviceStandIn
                     return Ack(code);
                 case "R_IS": return Text(DateTime.Now >= readyAt ? "0" : "1");
                 case "R_DT": return Text((int)DevType + " " + (IsAir ? 1 : 0));
-                case "R_FV": return Text(FwVersion(Int(a[1])));
+                case "R_FV": return Text("0" + a[1] + ".0" + (int)DevType + ".00" + a[1]);
                 case "R_HL": return Text("0");
                 case "R_SN": return Text("SN" + ((int)DevType).ToString("00") + ((int)pars[(int)eDevPar.TIVA_EBOX_SN]).ToString("0000", Inv));
                 case "R_MA": return Text("00-50-C2-" + ((int)DevType).ToString("X2") + "-00-01");
                 case "R_DS": return Text("DS " + (clockSet ? 0 : 8).ToString("X"));
-                case "R_EC": return Text("EC " + hmiResets + " 0 " + (TempModule().StartsWith("TP:----") ? 0 : 1) + " 0");
+                case "R_EC": return Text("EC " + hmiResets + " 0 " + (DevType == eDevType.VTIQ ? 1 : 0) + " 0");
                 case "R_PC": return Text("PC " + hmiResets + " " + corrections.Count(c => c.Value));
                 case "R_FC": return Text(DevType == eDevType.MARS ? "1" : "0");
                 case "R_US": return Text(DevType == eDevType.VTIQ ? "U1:3 U2:4 U3:0" : "U1:0 U2:0 U3:0");
@@ -291,12 +291,6 @@ namespace DeviceStandIn
             torque = 0;
         }
 
-        string FwVersion(int uP)
-        {
-            // Three controllers on MARS, two on the others.
-            if (uP == 3 && DevType != eDevType.MARS) return "V3:--";
-            return "0" + uP + ".0" + (int)DevType + ".00" + uP;
-        }
 
         string TempModule()
         {

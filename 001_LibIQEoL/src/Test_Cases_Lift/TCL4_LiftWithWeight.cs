@@ -10,7 +10,7 @@ namespace Lib_IQ_EoL.Test_Cases_Lift
     /// <summary>
     /// Runs a speed phase, then a position phase. Returns 0 for pass and 1 for fail.
     /// </summary>
-    class TCL4_LiftWithWeight : TC_Base
+    public class TCL4_LiftWithWeight : TC_Base
     {
         TestConfig cfg;
         /// <summary>
