@@ -10,6 +10,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using LibENET;
 
@@ -86,7 +87,8 @@ namespace DeviceStandIn
                 TcpClient client;
                 try { client = await listener.AcceptTcpClientAsync(); }
                 catch (Exception) { return; }
-                _ = Task.Run(() => Serve(client));
+                // A thread of its own, as a client may keep its link open for the whole run.
+                new Thread(() => Serve(client)) { IsBackground = true }.Start();
             }
         }
 
