@@ -40,8 +40,8 @@ namespace LibENET
         const string CMD_LAST_SERVICE = "W_LW";     // date            ack                     SetLastWartungAndKalibDate
         const string CMD_INTERVAL = "W_IM";         // days            ack                     SetIntervalMainteance
         const string CMD_NEXT_SERVICE = "W_NW";     // date            ack                     SetNextWartungAndKalibDate
-        const string CMD_SET_PAR = "W_DP";          // no value        ack                     SetDeviceParameter
-        const string CMD_GET_PAR = "R_DP";          // no              number                  ReadDeviceParameter, GetPWM_Km, GetAnalog_Km, ReadMotorInertia
+        const string CMD_SET_PAR = "W_DP";          // parNo value     ack                     SetDeviceParameter
+        const string CMD_GET_PAR = "R_DP";          // parNo           number                  ReadDeviceParameter, GetPWM_Km, GetAnalog_Km, ReadMotorInertia
         const string CMD_TMC_AMP = "R_TA";          // -               number                  ReadTMCAmp
         const string CMD_ELEC_ANGLE = "R_EA";       // n               number                  GetElectricalAngle
         const string CMD_FRICTION = "R_FP";         // idx             number                  GetFrictionPar

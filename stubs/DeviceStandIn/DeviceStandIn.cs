@@ -138,7 +138,7 @@ namespace DeviceStandIn
         /// <summary>
         /// Answers one command line. reset tells the caller to drop the link, as a reset does.
         /// </summary>
-        public byte[] Answer(string line, out bool reset)
+        byte[] Answer(string line, out bool reset)
         {
             reset = false;
             string[] a = line.Split(' ');
