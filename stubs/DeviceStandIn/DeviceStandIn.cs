@@ -34,13 +34,13 @@ namespace DeviceStandIn
         readonly DateTime started = DateTime.Now;
         readonly double[] pars = new double[60];
         readonly Dictionary<int, bool> corrections = new Dictionary<int, bool>();
-        readonly float[] amc = new float[514], pwmTmc = new float[514], dspAmc = new float[514], dspPwmTmc = new float[514];
+        readonly float[] amc = new float[514], pwmTmc = new float[514];
         float[] tmc = new float[513];
         byte[] sensBlock = new byte[SensBlockSize];
         TimeSpan clockOffset;
-        DateTime lastService, nextWartung, nextKalib;
-        int intervalDays, hmiResets;
-        bool clockSet, pwmOnly, heating, monitor, rotBufferEnabled, tempControl, liftReferenced;
+        DateTime nextWartung, nextKalib;
+        int hmiResets;
+        bool clockSet, pwmOnly, heating, monitor, tempControl, liftReferenced;
         int motorMode, magnetPos, detection;
         double omega, torque, phiAbs, tempSet = 20, fnGain = 24.4e-3f, fnOffset, liftPos, liftSpeed, nullPos = LiftBottom, newInertia;
         double[] friction = new double[7];
@@ -170,8 +170,8 @@ namespace DeviceStandIn
                     return Ack(code);
                 case "R_NW": return Text(nextWartung.ToString("dd.MM.yyyy", Inv));
                 case "R_NK": return Text(nextKalib.ToString("dd.MM.yyyy", Inv));
-                case "W_LW": lastService = Date(a[1]); return Ack(code);
-                case "W_IM": intervalDays = Int(a[1]); return Ack(code);
+                case "W_LW":
+                case "W_IM": return Ack(code);
                 case "W_NW": nextWartung = nextKalib = Date(a[1]); return Ack(code);
                 case "W_DP":
                     if (Int(a[1]) < 0 || Int(a[1]) >= pars.Length) return Text("ERR");
@@ -184,8 +184,8 @@ namespace DeviceStandIn
                 case "R_TM": return Frame(Floats(tmc));
                 case "W_AM": return SetTable(amc, a, code);
                 case "W_PT": return SetTable(pwmTmc, a, code);
-                case "W_AD": Array.Copy(amc, dspAmc, amc.Length); return Ack(code);
-                case "W_PD": Array.Copy(pwmTmc, dspPwmTmc, pwmTmc.Length); return Ack(code);
+                case "W_AD":
+                case "W_PD":
                 case "W_FL": return Ack(code);
                 case "W_MP":
                     pars[(int)eDevPar.Elec_Angle_Diff] = 0;
@@ -202,8 +202,8 @@ namespace DeviceStandIn
                 case "M_SM":
                 case "M_HB":
                 case "M_H6": magnetPos = Int(a[1]); return Ack(code);
-                case "M_RB": rotBufferEnabled = false; return Ack(code);
-                case "M_EB": rotBufferEnabled = true; return Ack(code);
+                case "M_RB":
+                case "M_EB": return Ack(code);
                 case "S_SN": sensBlock = new byte[SensBlockSize]; return Ack(code);
                 case "M_CC": corrections[Int(a[1])] = Int(a[2]) != 0; return Ack(code);
                 case "M_PO": pwmOnly = Int(a[1]) != 0; return Ack(code);
