@@ -56,6 +56,20 @@ namespace Tests
             Assert.False(eNET.SetDeviceParameter(60, 1));
         }
 
+        [Fact]
+        public void Command_BeforeConnectOrAfterReset_FailsUntilConnect()
+        {
+            Assert.False(new ENET("127.0.0.1", port).SetDeviceParameter(48, 2));
+            var eNET = Connected(port);
+
+            eNET.ResetDevice();
+
+            Assert.False(eNET.SetDeviceParameter(49, 0));
+            Assert.Equal(0, eNET.Connect(true));
+            Assert.True(eNET.SetDeviceParameter(48, 2));
+            Assert.Equal(2, eNET.ReadDeviceParameter(48));
+        }
+
         [Theory]
         [InlineData(eDevType.MARS)]
         [InlineData(eDevType.MARS60)]

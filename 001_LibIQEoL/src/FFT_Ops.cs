@@ -178,8 +178,8 @@ namespace Lib_IQ_EoL
             fD.samplingRate = samplingRate;
             fD.lmSpectrum = lmSpectrum;
             fD.length = length;
-            // Lists every index from 0 to length-1, so the public AddHarmonic sums all of them.
-            fD.binList = Enumerable.Range(0, (int)length).ToList();
+            // Lists every bin of the spectrum, 0 to length/2, so the public AddHarmonic sums all of them.
+            fD.binList = Enumerable.Range(0, lmSpectrum.Length).ToList();
             fD.phaseInfo = phaseInfo;
             fD.freqSpan = freqSpan;
 

@@ -121,7 +121,7 @@ namespace Lib_IQ_EoL {
             document.Save(PDFout);
 
             // open the PDF report
-            Process.Start(PDFout);
+            Process.Start(new ProcessStartInfo(PDFout) { UseShellExecute = true });
         }
 
         /// <summary>

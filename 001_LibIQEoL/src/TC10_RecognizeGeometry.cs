@@ -158,12 +158,13 @@ namespace Lib_IQ_EoL
         {
             bool result = false;
             double massVal = 0d;
+            int entryIdx = 0;
             List<string> logStrings = InterfaceDB.GetCalibToolLogStrings(cfg);
-            if (GetMassValue(sensSerNo, logStrings, ref massVal))
+            if (GetMassValue(sensSerNo, logStrings, ref massVal, ref entryIdx))
             {
-                // The date comes from the last '\n'-separated line of the first entry.
+                // The date comes from the last '\n'-separated line of the entry the mass came from.
                 // DateTime.Parse throws if that line is not a date.
-                string calibDate = DateTime.Parse(logStrings[0].Split('\n').Last()).ToString("dd.MM.yyyy");
+                string calibDate = DateTime.Parse(logStrings[entryIdx].Split('\n').Last()).ToString("dd.MM.yyyy");
                 if (calibDate != "")
                 {
                     result = true;
@@ -198,9 +199,9 @@ namespace Lib_IQ_EoL
         /// <summary>
         /// The first '\r'-separated line of an entry holds the serial number, compared with the "SN
         /// " and "Serien-Nr:" prefixes removed. Every entry is scanned, so a later matching entry
-        /// overwrites massVal.
+        /// overwrites massVal. entryIdx is the entry whose mass was parsed.
         /// </summary>
-        private bool GetMassValue(string serNo, List<string> listStr, ref double massVal)
+        private bool GetMassValue(string serNo, List<string> listStr, ref double massVal, ref int entryIdx)
         {
             bool result = false;
             string massWord = "Masse ges.";
@@ -219,6 +220,7 @@ namespace Lib_IQ_EoL
                         if (massVal > 0d)
                         {
                             massVal = massVal * 1000d;
+                            entryIdx = idx;
                             result = true;
                         }
                         else

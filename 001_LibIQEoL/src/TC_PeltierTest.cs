@@ -19,7 +19,7 @@ namespace Lib_IQ_EoL
     /// <summary>
     /// Test-Case for Peltier-Temperature Controller Functions
     /// </summary>
-    internal class TC_PeltierTest : TC_Base
+    public class TC_PeltierTest : TC_Base
     {
         TestConfig cfg;
         UcGraph plot;
@@ -642,7 +642,7 @@ namespace Lib_IQ_EoL
         /// <summary>
         /// Exports a given text file to database
         /// </summary>
-        internal bool AddPeltTestToDB(string fName) // called from UcPeltierTest
+        public bool AddPeltTestToDB(string fName) // called from UcPeltierTest
         {
             if (!File.Exists(fName))
             {

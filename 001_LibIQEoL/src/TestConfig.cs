@@ -343,6 +343,10 @@ namespace Lib_IQ_EoL
         }
         public void PrintDatabaseConfig(string LogFile)
         {
+            foreach (DB_Par par in DB_Result)
+            {
+                PrintDBValToLog(this, LogFile, par.FieldName);
+            }
         }
 
         public string DatabasePath
@@ -379,7 +383,7 @@ namespace Lib_IQ_EoL
 
 
 
-        public string PruferName { get; internal set; }
+        public string PruferName { get; set; }
 
 
         public bool FN_Option { get; set; }

@@ -444,9 +444,13 @@ namespace LibENET
             return Exchange(cmd, false).TrimEnd('\r');
         }
 
+        /// <summary>
+        /// 0 when the reply is no number, as the empty reply of a failed command.
+        /// </summary>
         private double ReadNumber(string code, params object[] args)
         {
-            return double.Parse(SendCommand(code, args), NumberStyles.Float, CultureInfo.InvariantCulture);
+            double.TryParse(SendCommand(code, args), NumberStyles.Float, CultureInfo.InvariantCulture, out double value);
+            return value;
         }
 
         private static bool IsAck(string code, string reply)
@@ -463,7 +467,8 @@ namespace LibENET
         /// One command and its reply under one lock, so that callers on several threads keep
         /// requests and replies paired. With isBinary a framed reply is unpacked to its payload;
         /// a text reply, always kept as it came, then gives an empty payload. Latin1 maps each
-        /// byte to one char and back.
+        /// byte to one char and back. Before Connect, or on a link the device has dropped, the
+        /// command fails: it is logged and gets an empty reply until Connect opens the link again.
         /// </summary>
         private string Exchange(string cmd, bool isBinary)
         {
@@ -471,34 +476,51 @@ namespace LibENET
             {
                 if (stream == null)
                 {
-                    throw new InvalidOperationException("ENET is not connected to " + deviceAddress + ":" + devicePort);
+                    WriteToLogFile(cmd + " failed: not connected to " + deviceAddress + ":" + devicePort);
+                    return "";
                 }
-                WriteToLogFile("-> " + cmd);
-                byte[] bytes = Encoding.ASCII.GetBytes(cmd + "\r");
-                stream.Write(bytes, 0, bytes.Length);
-
-                int first = ReadByte();
-                if (first == (int)eElement.START)
+                try
                 {
-                    byte[] payload = ReadExactly(BitConverter.ToInt32(ReadExactly(4), 0));
-                    if (ReadByte() != (int)eElement.END)
-                    {
-                        throw new IOException("Binary reply to " + cmd + " does not end with " + eElement.END);
-                    }
-                    WriteToLogFile("<- " + payload.Length + " bytes");
-                    return Encoding.Latin1.GetString(payload);
+                    return ExchangeOnLink(cmd, isBinary);
                 }
-
-                StringBuilder reply = new StringBuilder();
-                reply.Append((char)first);
-                while (first != '\r')
+                catch (Exception ex) when (ex is IOException || ex is ObjectDisposedException)
                 {
-                    first = ReadByte();
-                    reply.Append((char)first);
+                    WriteToLogFile(cmd + " failed: " + ex.Message);
+                    client.Close();
+                    client = null;
+                    stream = null;
+                    return "";
                 }
-                WriteToLogFile("<- " + reply.ToString().TrimEnd('\r'));
-                return isBinary ? "" : reply.ToString();
             }
+        }
+
+        private string ExchangeOnLink(string cmd, bool isBinary)
+        {
+            WriteToLogFile("-> " + cmd);
+            byte[] bytes = Encoding.ASCII.GetBytes(cmd + "\r");
+            stream.Write(bytes, 0, bytes.Length);
+
+            int first = ReadByte();
+            if (first == (int)eElement.START)
+            {
+                byte[] payload = ReadExactly(BitConverter.ToInt32(ReadExactly(4), 0));
+                if (ReadByte() != (int)eElement.END)
+                {
+                    throw new IOException("Binary reply to " + cmd + " does not end with " + eElement.END);
+                }
+                WriteToLogFile("<- " + payload.Length + " bytes");
+                return Encoding.Latin1.GetString(payload);
+            }
+
+            StringBuilder reply = new StringBuilder();
+            reply.Append((char)first);
+            while (first != '\r')
+            {
+                first = ReadByte();
+                reply.Append((char)first);
+            }
+            WriteToLogFile("<- " + reply.ToString().TrimEnd('\r'));
+            return isBinary ? "" : reply.ToString();
         }
 
         private int ReadByte()
