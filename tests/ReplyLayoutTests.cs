@@ -21,7 +21,7 @@ namespace Tests
         [InlineData(eDevType.MARS60, 17)]
         public void SensData_WrittenWithToByteArray_ReadsBackAfterTheReplyHeader(eDevType devType, int header)
         {
-            var sens = new SensData { nVersion = 3, nTyp = 7, fGap = 0.001f, fI = 1.5e-5f, szName = "PP25", szSerNum = "SN12345", fMaxFillHeight = 42.5f };
+            var sens = new SensData { nVersion = 3, nTyp = 7, fGap = 0.001f, fI = 1.5e-5f, szName = "PP25+1", szSerNum = "SN12345", fMaxFillHeight = 42.5f };
 
             byte[] cmd = sens.ToByteArray();
 
@@ -33,7 +33,7 @@ namespace Tests
             Assert.Equal(7, read.nTyp);
             Assert.Equal(0.001f, read.fGap);
             Assert.Equal(1.5e-5f, read.fI);
-            Assert.Equal("PP25", read.szName);
+            Assert.Equal("PP25+1", read.szName);
             Assert.Equal("SN12345", read.szSerNum);
             Assert.Equal(42.5f, read.fMaxFillHeight);
         }
@@ -73,6 +73,14 @@ namespace Tests
             Assert.Equal(27f, m.fT2Fn);
             Assert.Equal(0f, v.fT1Fn);
             Assert.Equal(0f, v.fFn);
+        }
+
+        [Fact]
+        public void PreShearResults_ReadsABlockOfOneWholeRecord()
+        {
+            byte[] record = BitConverter.GetBytes(1).Concat(BitConverter.GetBytes(3)).Concat(Floats(2f, 1.5f, 0.25f)).ToArray();
+
+            Assert.Equal(1.5f, Assert.Single(new PreShearResults(record).PreShears).fTau_end);
         }
 
         [Fact]

@@ -50,7 +50,7 @@ namespace LibENET
         {
             // Reads a fixed width of charSize bytes and strips embedded NULs, so zero-padded fixed
             // fields come back trimmed.
-            string val = System.Text.Encoding.UTF7.GetString(bytes, CurIndex, charSize).Replace("\0", "");
+            string val = System.Text.Encoding.Latin1.GetString(bytes, CurIndex, charSize).Replace("\0", "");
             CurIndex += charSize;
             return val;
         }

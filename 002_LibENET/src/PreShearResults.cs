@@ -16,9 +16,8 @@ namespace LibENET
             if (bytes.Length == 0) return;
 
             
-            // Loops while more than 20 bytes remain past CurIndex; a block of exactly 20 bytes
-            // yields no record.
-            while (CurIndex < bytes.Length-20)
+            // Loops while a whole 20-byte record remains past CurIndex.
+            while (CurIndex <= bytes.Length-20)
             {
                 PreShearPointSubCycle p = new PreShearPointSubCycle();
                 p.nPoint = ENET_PARSER.GetNextInt32(bytes, ref CurIndex);

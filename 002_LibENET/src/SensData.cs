@@ -153,13 +153,13 @@ namespace LibENET
 
         /// <summary>
         /// Encodes str as UTF-16 and drops every zero byte, so ASCII gives one byte per character:
-        /// "AB" becomes 41 42. Zeros pad the rest up to Size. Longer input is not cut, and a null
+        /// "AB" becomes 41 42. Zeros pad the rest up to Size. Longer input is cut to Size, and a null
         /// str throws.
         /// </summary>
         public byte[] StringToBa(string str, int Size)
         {
             List<byte> lst = new List<byte>();
-            lst = Encoding.Unicode.GetBytes(str).Where(s => s != 0).ToList();
+            lst = Encoding.Unicode.GetBytes(str).Where(s => s != 0).Take(Size).ToList();
 
             var remainingBytes = Size - (lst.Count);
             for (int i = 0; i < remainingBytes; i++)
