@@ -48,8 +48,9 @@ namespace Tests
         }
 
         [Fact]
-        public void ReadTemperature_WithNothingAnswering_IsZero()
+        public void ReadTemperature_WithThePortClosedOrNothingAnswering_IsZero()
         {
+            Assert.Equal(0, almemo.ReadTemperature());
             Assert.True(almemo.Connect(false));
             Assert.Equal(0, almemo.ReadTemperature());
         }

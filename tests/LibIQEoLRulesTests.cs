@@ -31,6 +31,20 @@ namespace Tests
         }
 
         [Fact]
+        public void CSV_Data_ThrowsOnAShortFile_OrANonNumericSegment()
+        {
+            string file = Path.GetTempFileName();
+            try
+            {
+                File.WriteAllLines(file, new[] { "Job", "" });
+                Assert.ThrowsAny<System.Exception>(() => new CSV_Data(file));
+                File.WriteAllLines(file, new[] { "Job", "", "13.12.2026", "", ";Time;", "1|1;0,5;", "x|2;1.0;" });
+                Assert.ThrowsAny<System.Exception>(() => new CSV_Data(file));
+            }
+            finally { File.Delete(file); }
+        }
+
+        [Fact]
         public void ChartLimits_PadsBySpan_AndWidensAZeroSpan()
         {
             var limits = new ChartLimits(0, 10, 2, 2);

@@ -41,7 +41,7 @@ namespace Lib_IQ_EoL
             this.listTorques = cfg.tc15.ListErrors.Select(s => s.IdealTorque).ToList();
 
             // Day-first, 24-hour text with " Uhr" appended.
-            this.CalibDate = cfg.TestStartTime.ToString("dd.MM.yyyy / HH:mm:ss") + " Uhr";
+            this.CalibDate = cfg.TestStartTime.ToString("dd.MM.yyyy / HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + " Uhr";
             this.LastCalibRefStand = cfg.tc10.LastCalibDate;
 
             this.RheoWinVer = ReadRheowinVersion();

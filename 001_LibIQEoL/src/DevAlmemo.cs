@@ -255,13 +255,14 @@ namespace Lib_IQ_EoL
                 Console.WriteLine("Serial port is not open !");
             }
         }
-        public void WriteToSerialPort(byte[] ba)
+        public bool WriteToSerialPort(byte[] ba)
         {
             if (ser_Port.IsOpen)
             {
                 try
                 {
                     ser_Port.Write(ba, 0, ba.Length);
+                    return true;
                 }
                 catch (Exception ex)
                 {
@@ -272,13 +273,14 @@ namespace Lib_IQ_EoL
             {
                 Console.WriteLine("Almemo Serial Port is not open !");
             }
+            return false;
         }
 
         public byte[] ReadMessage()
         {
-            // Returns only what is already buffered and does not wait. Characters outside ASCII
-            // come back as '?'.
-            string sRead = ser_Port.ReadExisting();
+            // Returns only what is already buffered and does not wait, nothing when the port is
+            // closed. Characters outside ASCII come back as '?'.
+            string sRead = ser_Port.IsOpen ? ser_Port.ReadExisting() : "";
             return System.Text.Encoding.ASCII.GetBytes(sRead);
         }
 

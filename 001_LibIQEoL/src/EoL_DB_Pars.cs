@@ -290,8 +290,7 @@ namespace Lib_IQ_EoL
 
         /// <summary>
         /// Returns the Value of the first entry in cfg.DB_Result whose FieldName contains
-        /// fieldName, using an ordinal, case-sensitive match. If nothing matches, FirstOrDefault
-        /// gives null and the Value access throws NullReferenceException.
+        /// fieldName, using an ordinal, case-sensitive match. If nothing matches, it returns null.
         /// </summary>
         public static string GetDatabaseVal(TestConfig cfg, string fieldName)
         {
@@ -299,7 +298,7 @@ namespace Lib_IQ_EoL
             // "Serien-Nr Motor" would hit "Serien-Nr Motorwelle" before "Serien-Nr Motor
             // komplett", and "Link zur Abweicherlaubnis" would hit the unnumbered entry before 2
             // to 4.
-            return cfg.DB_Result.Where(s => s.FieldName.Contains(fieldName)).FirstOrDefault().Value;
+            return cfg.DB_Result.Where(s => s.FieldName.Contains(fieldName)).FirstOrDefault()?.Value;
         }
     }
 

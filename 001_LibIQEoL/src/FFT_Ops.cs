@@ -149,7 +149,7 @@ namespace Lib_IQ_EoL
         /// <summary>
         /// The spectrum lives in locals that hide the static fields, so GetAmpOfHarm and MaxMag
         /// stay unchanged. Magnitudes are stored without √2 and bin 0 is not replaced;
-        /// GetYValWithTime applies √2 when rebuilding.
+        /// GetYValWithTime applies √2 to every other bin when rebuilding.
         /// </summary>
         public static FFTData CreateFFT(List<double> xVals, List<double> yVals, 
                                             double samplingRate, 
@@ -251,7 +251,7 @@ namespace Lib_IQ_EoL
                 double y = 0.00;
                 for (int b = 0; b < fD.binList.Count; b++)
                 {
-                    y += GetYValWithTime(listXs[t], fD, b);
+                    y += GetYValWithTime(listXs[t], fD, fD.binList[b]);
                 }
                 lT.Add(y);
             }
@@ -277,14 +277,14 @@ namespace Lib_IQ_EoL
         }
 
         /// <summary>
-        /// c is the rate times the bin frequency, and t times c is used directly as degrees in the
-        /// cosine.
+        /// c is 360° times the bin frequency, so t times c plus the bin's phase is the angle in
+        /// degrees, as in GetYVal. Bin 0 is the mean and takes no √2.
         /// </summary>
         static double GetYValWithTime(double t,  FFTData fD, int binNo)
         {
-            var c = fD.samplingRate * fD.freqSpan[binNo];
-            var omt = (t * c) - fD.phaseInfo[binNo];
-            var k = fD.lmSpectrum[binNo] * Math.Sqrt(2.0);
+            var c = 360.0 * fD.freqSpan[binNo];
+            var omt = (t * c) + fD.phaseInfo[binNo];
+            var k = fD.lmSpectrum[binNo] * (binNo == 0 ? 1.0 : Math.Sqrt(2.0));
             return k*  Math.Cos(omt * Math.PI / 180);
             
         }

@@ -42,7 +42,8 @@ namespace Lib_IQ_EoL {
 
             // -------------------------------------- start draw PDF -------------------------------
             // load the logo
-            XImage image = XImage.FromStream(System.Windows.Application.GetResourceStream(TC_Base.doGetImageUriFromResource("Lib_IQ_EoL", "Resources/brimerelLogo.png")).Stream);
+            Stream logoStream = System.Windows.Application.GetResourceStream(TC_Base.doGetImageUriFromResource("Lib_IQ_EoL", "Resources/brimerelLogo.png")).Stream;
+            XImage image = XImage.FromStream(logoStream);
 
             // draw the logo
             int ratioLogo = 11; // ratio of width of logo
@@ -50,6 +51,8 @@ namespace Lib_IQ_EoL {
             // On the default A4 page, 595 points wide, the logo is about 555 x 50 points.
             double height = width / ratioLogo;
             gfx.DrawImage(image, 20, 20, width, height);
+            image.Dispose();
+            logoStream.Dispose();
 
 
             // current Y write position
@@ -87,8 +90,9 @@ namespace Lib_IQ_EoL {
             gfx.DrawImage(image2, 30, (Y_step + 2) * 30, page.Width - 60, 450);
             image2.Dispose();
 
-            // Moves the row counter past the graph, from 8 to 34 with eight header rows.
-            Y_step += 26;
+            // Moves the row counter past the graph, from 8 to 37 with eight header rows: row 37
+            // starts at 90 + 37 * 18 = 756, below the graph's bottom at 300 + 450 = 750.
+            Y_step += 29;
 
             // descripe graph
             AddTextLine(gfx, font, ref Y_step, "Calibration method:", "");

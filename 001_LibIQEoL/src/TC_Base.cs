@@ -372,7 +372,7 @@ namespace Lib_IQ_EoL
             FileInfo fi = new FileInfo(jobFile);
             // For job "a.rwj" the source is "a.txt" in the fixed data folder and the copy is
             // "a_Rheowin.txt" in ResultFolder.
-            string rheoWinResultName = fi.Name.Replace("rwj", "txt");
+            string rheoWinResultName = fi.Name.Replace(".rwj", ".txt");
             string RheoWinPath = @"C:\Users\Public\Documents\Thermo\RheoWin\DATA";
             string sourcePath = Path.Combine(RheoWinPath, rheoWinResultName);
             string tDestination = Path.Combine(ResultFolder, fi.Name.Replace(".rwj", "_Rheowin.txt"));

@@ -133,8 +133,8 @@ namespace Lib_IQ_EoL
         {
 
         
-            // VTIQ and TEMP_MODULE pick their own path. An empty TestResultPath overrides both
-            // with a folder named typeStr under the application folder.
+            // VTIQ and TEMP_MODULE pick their own path. When the chosen path is empty, a folder
+            // named typeStr under the application folder is used.
             string savePath = cfg.TestResultPath;
             if (cfg.DevType == eDevType.VTIQ)
             {
@@ -146,7 +146,7 @@ namespace Lib_IQ_EoL
                 savePath = cfg.TestResultP_PELTIER;
             }
 
-            if (cfg.TestResultPath == "")
+            if (savePath == "")
                 savePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, typeStr);
 
 

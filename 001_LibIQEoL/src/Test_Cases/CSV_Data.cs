@@ -34,7 +34,7 @@ namespace Lib_IQ_EoL.Test_Cases
             try
             {
                 string[] lines = File.ReadAllLines(fName);
-                // A short file throws here, and the catch leaves data partly filled.
+                // A short file throws here, and the catch hands the exception on to the caller.
                 this.DataDate = lines[2];
                 AddHeaders(lines);
                 for (int i = 5; i < lines.Length; i++)
@@ -45,6 +45,7 @@ namespace Lib_IQ_EoL.Test_Cases
             catch (Exception FAIL)
             {
                 Console.WriteLine(FAIL.Message);
+                throw;
             }
         }
         public void AddHeaders(string[] lines)
