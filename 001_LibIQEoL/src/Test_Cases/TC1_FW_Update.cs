@@ -86,12 +86,15 @@ namespace Lib_IQ_EoL.Test_Cases
             StartTestLog();
 
             // log the version before update
-            retVal = LogFWVersions("Before", cfg.DevType);
             // The versions read here are stored in tc1Pars, and IsSameVersionAlreadyIn compares
             // against them. So this call must come before the skip flags are computed, and an
             // unreadable version aborts before any upload.
-            if (retVal > 0)
+            if (LogFWVersions("Before", cfg.DevType) > 0)
+            {
+                EndTestLog(retVal);
+                eNET.fwVersion = tc1Pars.Vers_FW1; // Set ENET Library FW version for library internal decision making
                 return retVal;
+            }
 
             string strV1_FW_FileName = GetFileName(tc1Pars.FW_V1_Location, "bin");
             string strV2_FW_FileName = GetFileName(tc1Pars.FW_V2_Location, "i00");
@@ -301,7 +304,12 @@ namespace Lib_IQ_EoL.Test_Cases
             StartTestLog();
 
             // log the version before update
-            LogFWVersions("Before", cfg.DevType);
+            if (LogFWVersions("Before", cfg.DevType) > 0)
+            {
+                EndTestLog(retVal);
+                eNET.fwVersion = tc1Pars.Vers_FW1; // Set ENET Library FW version for library internal decision making
+                return retVal;
+            }
 
             string strV1_FW_FileName = GetFileName(tc1Pars.FW_VTIQ_V1_Location, "bin");
             string strV2_FW_FileName = GetFileName(tc1Pars.FW_VTIQ_V2_Location, "i00");
@@ -440,7 +448,7 @@ namespace Lib_IQ_EoL.Test_Cases
                     InternalLogMsg("Ethernet re-connected after reset");
                     // Refreshes tc1Pars from the restarted device. The FW2 check below reads
                     // tc1Pars.Vers_FW2 and so depends on this call.
-                    LogFWVersions("After", devType);
+                    retVal = LogFWVersions("After", devType);
                     if(tc1Pars.Vers_FW2.Contains("V2:--"))
                     {
                         InternalLogMsg("FW Update failed for FW2", eLogMsgColor.Error);

@@ -122,10 +122,9 @@ namespace Lib_IQ_EoL.Test_Cases
 			}
 			this.pars.MeasuredFnRaw = listFnRaw.Average();
 
-			bool b = this.CompareVal(fnRaw, this.pars.FnRawMax, this.pars.FnRawMin, "Fn Raw", "F3");
+			bool b = this.CompareVal(this.pars.MeasuredFnRaw, this.pars.FnRawMax, this.pars.FnRawMin, "Fn Raw", "F3");
 			if (b)
 			{
-				this.pars.MeasuredFnRaw = fnRaw;
 				await Task.Delay(100);
 			}
 			else

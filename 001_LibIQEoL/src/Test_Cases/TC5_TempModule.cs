@@ -52,9 +52,8 @@ namespace Lib_IQ_EoL.Test_Cases
 
             ReadAllTempData allDAta = eNET.GetAllTempData(cfg.DevType);
 
-            // VTIQ needs only the lower reading above the limit, other types need both. If only
-            // the lower reading passes on a non-VTIQ device, neither branch runs: no window is
-            // shown and the test fails.
+            // VTIQ needs only the lower reading above the limit, other types need both. Otherwise
+            // the window is shown until the simulator is in.
             if((allDAta.ZH1_fTemp > SimulatorInLim) && (!float.IsNaN(allDAta.ZH1_fTemp)) )
             {
                 if ((allDAta.ZH2_fTemp > SimulatorInLim) || (eDevType.VTIQ == cfg.DevType))
@@ -65,7 +64,7 @@ namespace Lib_IQ_EoL.Test_Cases
                     await Task.Delay(3000);
                 }
             }
-            else
+            if (retVal != 0)
             {
                 var cts = new CancellationTokenSource();
                 var token = cts.Token;
@@ -118,8 +117,7 @@ namespace Lib_IQ_EoL.Test_Cases
                                     continue;
 
                                 listLowerVals.Add(tempDAta.ZH1_fTemp);
-                                LibENET.TempBinData tempBinDatax1 = new LibENET.TempBinData();
-                                listLowerHXVals.Add(tempBinDatax1.TempHeatExch1);
+                                listLowerHXVals.Add(tempDAta.WT1_fTemp);
                                 await System.Threading.Tasks.Task.Delay(100);
                                 break;
                             case eDevType.VTIQ:
@@ -147,6 +145,11 @@ namespace Lib_IQ_EoL.Test_Cases
                         break;
                     }
                 }
+                if (listLowerVals.Count == 0)
+                {
+                    InternalLogMsg("No valid temperature sample was taken !", eLogMsgColor.Error);
+                    retVal = 1;
+                }
             }
 
             if (retVal == 0)
@@ -166,7 +169,7 @@ namespace Lib_IQ_EoL.Test_Cases
 
                         double HXtempAvg = listLowerHXVals.Average();
                         InternalLogMsg("Average HX Temp Value: " + HXtempAvg.ToString("F1"));
-                        if (CompareVal(HXtempAvg, 150.0, 1, "HX Temp. Module Temperature"))
+                        if (!CompareVal(HXtempAvg, 150.0, 1, "HX Temp. Module Temperature"))
                         {
                             retVal = 1;
                         }
