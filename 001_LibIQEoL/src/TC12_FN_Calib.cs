@@ -80,9 +80,9 @@ namespace Lib_IQ_EoL
                 // = -2.2897 N.
                 double expectedFn = -1d * pars.CalibToolWeight * 9.81 / 1000d;
                 double meanFn = listFn.Average();
-                // Relative to the measured mean. For example, a mean of -2.25 N gives (-2.25 +
-                // 2.2897) / -2.25 = -0.0176, so the gain becomes 0.9824 times the standard gain.
-                double relDeviation = (meanFn - expectedFn) / meanFn;
+                // Relative to the measured mean. For example, a mean of -2.25 N gives (-2.2897 +
+                // 2.25) / -2.25 = 0.0176, so the gain becomes 1.0176 times the standard gain.
+                double relDeviation = (expectedFn - meanFn) / meanFn;
                 float CalibFnGain = (float)(pars.FnStandardGain * (1d + relDeviation));
                 // Absolute band of standard gain ± AcceptanceTol.
                 double maxGain = pars.FnStandardGain + pars.AcceptanceTol;

@@ -165,8 +165,9 @@ namespace Lib_IQ_EoL
             }
             catch (Exception ex)
             {
-                // Exceptions are only logged, and the slow-down below still runs.
+                // An exception fails the test, and the slow-down below still runs.
                 this.InternalLogMsg("Exception during unbalance test:" + ex.Message);
+                retVal = 1;
             }
 
             this.InternalLogMsg("Slowing down ...");

@@ -73,7 +73,8 @@ namespace Lib_IQ_EoL
             if (retVal == 0)
             {
                 // Torque is scaled from Nm to µNm.
-                InternalLogMsg("Max Torque Before TMC Corr.: " + ListRotData.Max(s => Math.Abs(s.fMoment) * 1E6).ToString("F1") + " µNm");
+                if (ListRotData.Count > 0)
+                    InternalLogMsg("Max Torque Before TMC Corr.: " + ListRotData.Max(s => Math.Abs(s.fMoment) * 1E6).ToString("F1") + " µNm");
 
                 plot.AddSeries("TMC Pars", eAxis.Left);
 
@@ -88,12 +89,14 @@ namespace Lib_IQ_EoL
                 plot.UpdateChart();
                 // 65 s at 200 ms is 325 polls. This result replaces the detection result.
                 retVal = await CollectDataAfterTMC(65);
-                InternalLogMsg("Max Torque After  TMC Corr.: " + ListRotData.Max(s => Math.Abs(s.fMoment) * 1E6).ToString("F1") + " µNm");
+                if (ListRotData.Count > 0)
+                    InternalLogMsg("Max Torque After  TMC Corr.: " + ListRotData.Max(s => Math.Abs(s.fMoment) * 1E6).ToString("F1") + " µNm");
             }
 
             plot.UpdateChart();
             // The chart is saved even when detection failed.
             plot.SaveAsImage(TMC_Log.Replace(".txt", ".png"), 600, 400, 96);
+            EndTestLog(retVal);
             return retVal;
         }
 
@@ -114,8 +117,7 @@ namespace Lib_IQ_EoL
             {
                 await Task.Delay(QueryWaitTime);
                 if (eNET.GetRotStatus() == "0") { retVal = 0; break; }
-                retVal = GetAndLogRotData(i);
-                if (retVal != 0) { break; }
+                if (GetAndLogRotData(i) != 0) { break; }
             }
             plot.UpdateChart();
 

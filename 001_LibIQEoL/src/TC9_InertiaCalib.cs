@@ -71,7 +71,7 @@ namespace Lib_IQ_EoL
                         InternalLogMsg("Inertia Calibration try no " + TryNo.ToString() + " was not successful, trying again !");
                         TryNo++;
                         // Restarts the poll count for the new try.
-                        i = 0;
+                        i = -1;
                         eNET.StartInertiaDetection();
                         await Task.Delay(100);
                     }

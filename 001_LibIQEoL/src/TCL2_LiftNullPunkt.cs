@@ -72,7 +72,7 @@ namespace Lib_IQ_EoL
 
                     await Task.Delay(100);
 
-                    if (tkn.IsCancellationRequested) return retVal;
+                    if (tkn.IsCancellationRequested) return 1;
 
                     // Each round ends with the lift back up, so the next search starts from there.
                     eNET.SendLiftUp(); await Task.Delay(100);

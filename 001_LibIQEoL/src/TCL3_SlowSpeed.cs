@@ -85,7 +85,7 @@ namespace Lib_IQ_EoL
                 }
 
                 // DefaultDesktopOnly shows the box on the default desktop with no owner window.
-                if (MessageBox.Show("War Lift in Ordnung ?", "LIFT", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.OK, MessageBoxOptions.DefaultDesktopOnly) == MessageBoxResult.Yes)
+                if (MessageBox.Show("War Lift in Ordnung ?", "LIFT", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.Yes, MessageBoxOptions.DefaultDesktopOnly) == MessageBoxResult.Yes)
                 {
                     InternalLogMsg("Benutzer hat OK gesagt für Lift Test.");
                     retVal = 0;
@@ -97,6 +97,7 @@ namespace Lib_IQ_EoL
                 }
             }
 
+            EndTestLog(retVal);
             return retVal;
         }
     }

@@ -195,20 +195,23 @@ namespace Lib_IQ_EoL.Test_Cases
 
                 // The analog curve runs to 100 rpm and is cut at 450 µNm. The PWM curve starts at
                 // the rpm where the analog one ends, so First/Last compare torque at the handover.
-                // Both lists must be non-empty for First and Last.
+                // An empty analog curve has no handover: the PWM curve is then kept whole.
                 double UmschaltungTorque = 450; //µNm
                 LowCorrCurveAnalog = GetLowSpeedCorrCurve(aAna, bAna, cAna, 100)
                     .Where(s => s.Y <= UmschaltungTorque)
                     .ToList();
                 LowCorrCurvePWM = GetLowSpeedCorrCurve(aPWM, bPWM, cPWM, 450)
-                    .Where(s => s.X >= LowCorrCurveAnalog.Last().X)
+                    .Where(s => LowCorrCurveAnalog.Count == 0 || s.X >= LowCorrCurveAnalog.Last().X)
                     .ToList();
 
-                var difInTorque = LowCorrCurvePWM.First().Y - LowCorrCurveAnalog.Last().Y;
+                if (LowCorrCurveAnalog.Count > 0)
+                {
+                    var difInTorque = LowCorrCurvePWM.First().Y - LowCorrCurveAnalog.Last().Y;
 
-                string difInStr = "Dif.with Analog-PWM @" + UmschaltungTorque.ToString() + "µNm: " + difInTorque.ToString("F4") + " µNm";
-                difInStr += " -- happens at " + LowCorrCurveAnalog.Last().X.ToString() + " rpm";
-                InternalLogMsg(difInStr);
+                    string difInStr = "Dif.with Analog-PWM @" + UmschaltungTorque.ToString() + "µNm: " + difInTorque.ToString("F4") + " µNm";
+                    difInStr += " -- happens at " + LowCorrCurveAnalog.Last().X.ToString() + " rpm";
+                    InternalLogMsg(difInStr);
+                }
 
 
                 ucPlot.AddLineSeries("Friction Analog", eAxis.Left, true, OxyPlot.LineStyle.Solid, OxyPlot.MarkerType.None, 5);

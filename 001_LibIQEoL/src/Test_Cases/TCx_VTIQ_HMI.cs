@@ -76,6 +76,7 @@ namespace Lib_IQ_EoL.Test_Cases
             catch (Exception e)
             {
                 InternalLogMsg("Exception during unbalance test:" + e.Message);
+                retVal = 1;
                 return retVal;
             }
 

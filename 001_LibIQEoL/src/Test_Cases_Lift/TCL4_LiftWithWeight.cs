@@ -90,12 +90,12 @@ namespace Lib_IQ_EoL.Test_Cases_Lift
                     listData.Add(theData);
                     if (cfg.token.IsCancellationRequested)
                     {
-                        return retValue;
+                        return 1;
                     }
                 }
             }
             this.InternalLogMsg("-------------------");
-            if (listData.Where(s => System.Math.Abs(s.Difference) > LimitFast).ToList().Count == 0)
+            if (retValue == 0 && listData.Where(s => System.Math.Abs(s.Difference) > LimitFast).ToList().Count == 0)
                 {
                 this.InternalLogMsg("All differences with speed are OK and less than " + LimitFast.ToString() + " mm. Continue to position test.");
                 retValue = 0;
@@ -126,7 +126,7 @@ namespace Lib_IQ_EoL.Test_Cases_Lift
                     double nextPos = listPositions[i];
                     if (cfg.token.IsCancellationRequested)
                     {
-                        return retValue;
+                        return 1;
                     }
                     this.InternalLogMsg("Lift going to gap : " + nextPos );
                     eNET.GoToGap(nextPos * 0.001/*as meters */);
@@ -135,6 +135,7 @@ namespace Lib_IQ_EoL.Test_Cases_Lift
                     theData.PosBeforePause = GetNonZeroGap();
                     this.InternalLogMsg("Gap at stop: " + (theData.PosBeforePause).ToString());
                     this.eNET.SetLiftSpeed(0.0);
+                    if (retValue != 0) break;
                     retValue = await PauseSecondsAndContinueReading(3/*secs*/);
                     theData.PosAfterPause= GetNonZeroGap();
                     this.InternalLogMsg("Gap after Pause: " + (theData.PosAfterPause).ToString());
@@ -144,7 +145,7 @@ namespace Lib_IQ_EoL.Test_Cases_Lift
                     listData.Add(theData);
                     if (cfg.token.IsCancellationRequested)
                     {
-                        return retValue;
+                        return 1;
                     }
                 }
                 // The first 3 entries are the speed runs, already judged against LimitFast.
@@ -157,7 +158,7 @@ namespace Lib_IQ_EoL.Test_Cases_Lift
                     else
                         listData[i].Result = "NOT OK, mehr als " + (LimitSlow * 1000).ToString() + "µm";
                 }
-                if (listFails.Count == 0)
+                if (retValue == 0 && listFails.Count == 0)
                 {
                     this.InternalLogMsg("Alle sind OK and weniger als 50µm");
                     retValue = 0;
@@ -185,6 +186,7 @@ namespace Lib_IQ_EoL.Test_Cases_Lift
                 theDataTable += listData[i].Result.PadLeft(5);
                 this.InternalLogMsg(theDataTable);
             }
+            EndTestLog(retValue);
             return retValue;            
         }
         /// <summary>
