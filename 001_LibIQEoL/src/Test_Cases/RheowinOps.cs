@@ -59,7 +59,8 @@ namespace Lib_IQ_EoL.Test_Cases
         }
 
         /// <summary>
-        /// Returns 1 without starting anything if the job file or jobrun.exe is missing.
+        /// Returns 1 without starting anything if the job file or jobrun.exe is missing, otherwise
+        /// the exit code of jobrun.exe (0 when the job ran fine).
         /// </summary>
         public static int RunJob(string jobFile, string FileOutputLocation, System.Windows.Controls.RichTextBox rtb, string LogFile)
         {           
@@ -94,7 +95,11 @@ namespace Lib_IQ_EoL.Test_Cases
 
             // Quoted so a job path containing spaces reaches jobrun.exe as one argument.
             shellCommand.Arguments = "\"" + jobFile + "\"";
-            RunProcess(shellCommand, rtb, LogFile);
+            retVal = RunProcess(shellCommand, rtb, LogFile);
+            if (retVal != 0)
+            {
+                TC_Base.InternalLogMsg(rtb, "Rheowin Job (" + jobFile + ") ended with code " + retVal + " !", LogFile, eLogMsgColor.Error);
+            }
             if (strResultPath != "")
             {
                 if (File.Exists(strResultPath))
@@ -126,7 +131,7 @@ namespace Lib_IQ_EoL.Test_Cases
         {
             int retVal = 0;
             FileInfo originalFileInfo = new FileInfo(jobFile);
-            string originalFile = Path.Combine(RheowinSaveLoc, originalFileInfo.Name.Replace("rwj", "rwd"));
+            string originalFile = Path.Combine(RheowinSaveLoc, originalFileInfo.Name.Replace(".rwj", ".rwd"));
             string destinationFile = Path.Combine(resultFolder, originalFileInfo.Name.Replace(".rwj", ".rwd"));
             try
             {
@@ -152,13 +157,14 @@ namespace Lib_IQ_EoL.Test_Cases
             {
                 using (Process shell = Process.Start(startInfo))
                 {
-                    while (!shell.HasExited)
+                    string strOut;
+                    while ((strOut = shell.StandardOutput.ReadLine()) != null)
                     {
-                        string strOut = shell.StandardOutput.ReadLine();
                         System.Console.WriteLine(strOut);
                         TC_Base.InternalLogMsg(rtb, strOut, LogFile);
 
                     }
+                    shell.WaitForExit();
                     retVal = shell.ExitCode;
                 }
             }catch(Exception exc)
@@ -179,7 +185,7 @@ namespace Lib_IQ_EoL.Test_Cases
         {
             int retVal = 0;
             FileInfo originalFileInfo = new FileInfo(jobFile);
-            string originalFile = Path.Combine(RheowinSaveLoc, originalFileInfo.Name.Replace("rwj", "txt"));
+            string originalFile = Path.Combine(RheowinSaveLoc, originalFileInfo.Name.Replace(".rwj", ".txt"));
             string destinationFile = Path.Combine(ResultFolder, originalFileInfo.Name.Replace(".rwj", "_Rheowin.txt"));
             try
             {

@@ -114,6 +114,7 @@ namespace Lib_IQ_EoL.Test_Cases
             cancel_token_source.Cancel();
 
             if (tJob.IsCanceled) { InternalLogMsg("Job canceled ended with cancellation !"); return 1; }
+            else if (rheowinRetVal != 0) { eNET.ChangeCorrection(eCorrections.AMC, true); return 1; }
             else
             {
                 retVal = 0;
@@ -122,7 +123,7 @@ namespace Lib_IQ_EoL.Test_Cases
 
             // The job output is moved next to the log file, and destination receives its new path
             // for parsing.
-            if (TC_Base.MoveJobResult(jobFile, ResultFolder, rtbLog, LogFile, out destination) != 0) { return 1; }
+            if (TC_Base.MoveJobResult(jobFile, ResultFolder, rtbLog, LogFile, out destination) != 0) { eNET.ChangeCorrection(eCorrections.AMC, true); return 1; }
             CSV_Data data;
 
             try
@@ -140,6 +141,7 @@ namespace Lib_IQ_EoL.Test_Cases
             if (retVal != 0)
             {
                 InternalLogMsg("Error during evaluation of calibration data !", eLogMsgColor.Error);
+                eNET.ChangeCorrection(eCorrections.AMC, true);
                 return retVal;
             }
             await Task.Delay(50);
@@ -162,7 +164,7 @@ namespace Lib_IQ_EoL.Test_Cases
             tJob = Task.Run(() => rheowinRetVal = Rheowin_Ops.RunJob(testFile, fileOutputLoc, rtbLog, LogFile), token);
             await (tJob);
 
-            if (TC_Base.MoveJobResult(testFile, ResultFolder, rtbLog, LogFile, out destination) != 0) { return 1; }
+            if (rheowinRetVal != 0 || TC_Base.MoveJobResult(testFile, ResultFolder, rtbLog, LogFile, out destination) != 0) { return 1; }
             CSV_Data data_new = new CSV_Data(destination);
             InternalLogMsg("Test result file read from " + destination + " .");
             retVal = EvaluateAfterCalib(data_new, ucPlot);

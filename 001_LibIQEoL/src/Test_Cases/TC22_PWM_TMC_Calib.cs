@@ -148,13 +148,22 @@ namespace Lib_IQ_EoL.Test_Cases
                 return 1;
             }
 
+            if (rheowinRetVal != 0)
+            {
+                SetNormalMode();
+                return 1;
+            }
+
             retVal = 0;
 
             InternalLogMsg("Job in file " + jobFile + " executed successfully. Results not evaluated yet !");
 
             // Move job runs to relevant tc subfolder
             if (MoveJobResult(jobFile, ResultFolder, rtbLog, LogFile, out destination) != 0)
+            {
+                SetNormalMode();
                 return 1;
+            }
 
             CSV_Data data;
 
@@ -171,12 +180,13 @@ namespace Lib_IQ_EoL.Test_Cases
             InternalLogMsg("Calib result file read from " + destination + " .");
 
             // Evaluate writes the table to the device. A nonzero result stops before anything is
-            // sent to the DSP or switched on.
+            // sent to the DSP, and the motor is set back to normal mode.
             retVal = Evaluate(data, ucPlot);
 
             if (retVal != 0)
             {
                 InternalLogMsg("Error during evaluation of calibration data !", eLogMsgColor.Error);
+                SetNormalMode();
                 return retVal;
             }
 
@@ -210,8 +220,11 @@ namespace Lib_IQ_EoL.Test_Cases
             await tJob;
 
             // Move job runs to relevant tc subfolder
-            if (MoveJobResult(testFile, ResultFolder, rtbLog, LogFile, out destination) != 0)
+            if (rheowinRetVal != 0 || MoveJobResult(testFile, ResultFolder, rtbLog, LogFile, out destination) != 0)
+            {
+                SetNormalMode();
                 return 1;
+            }
 
             var dataAfterCalib = new CSV_Data(destination);
 
@@ -222,6 +235,7 @@ namespace Lib_IQ_EoL.Test_Cases
             if (retVal != 0)
             {
                 InternalLogMsg("Error during evaluating TMC_PWM test results (after calibration test) !", eLogMsgColor.Error);
+                SetNormalMode();
                 return retVal;
             }
 
@@ -237,6 +251,16 @@ namespace Lib_IQ_EoL.Test_Cases
             eNET.ChangeCorrection(LibENET.eCorrections.PWM_TMC, true);
 
             return retVal;
+        }
+
+        /// <summary>
+        /// Leaves PWM-only mode with PWM TMC and friction correction on, as a passed run ends.
+        /// </summary>
+        private void SetNormalMode()
+        {
+            eNET.SendIsPWMOnly(false);
+            eNET.ChangeCorrection(LibENET.eCorrections.PWM_TMC, true);
+            eNET.ChangeCorrection(LibENET.eCorrections.Friction, true);
         }
 
         /// <summary>

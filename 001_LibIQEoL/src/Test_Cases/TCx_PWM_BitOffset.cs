@@ -146,8 +146,12 @@ namespace Lib_IQ_EoL.Test_Cases
 
             string csvLoc = "";
 
-            if (MoveJobResult(testFile, ResultFolder, rtbLog, LogFile, out csvLoc) != 0)
+            if (rheowinRetVal != 0 || MoveJobResult(testFile, ResultFolder, rtbLog, LogFile, out csvLoc) != 0)
             {
+                eNET.SendIsPWMOnly(false);
+                await Task.Delay(5);
+
+                eNET.ChangeCorrection(eCorrections.Friction, true);
                 return 1;
             }
 

@@ -137,13 +137,16 @@ namespace Lib_IQ_EoL.Test_Cases
             ucPlot.UpdateChart();
 
 
-            string pngName = LogFile.Replace(".txt", ".png").Replace("VTIQ_EoL", "Temp_Effort_Test");
-            var di_temp = Directory.GetParent(LogFile);
-            // The image name is the log file name, with VTIQ_EoL replaced and .png, in the same
-            // folder.
-            var f_info = new FileInfo(LogFile).Name.Replace("VTIQ_EoL" ,"Temp_Effort_Test").Replace(".txt", ".png");
-            pngName = Path.Combine(di_temp.FullName, f_info);
-            UcGraph.SaveAsImage(ucPlot, pngName, 1200, 800);
+            if (LogFile != null)
+            {
+                string pngName = LogFile.Replace(".txt", ".png").Replace("VTIQ_EoL", "Temp_Effort_Test");
+                var di_temp = Directory.GetParent(LogFile);
+                // The image name is the log file name, with VTIQ_EoL replaced and .png, in the same
+                // folder.
+                var f_info = new FileInfo(LogFile).Name.Replace("VTIQ_EoL" ,"Temp_Effort_Test").Replace(".txt", ".png");
+                pngName = Path.Combine(di_temp.FullName, f_info);
+                UcGraph.SaveAsImage(ucPlot, pngName, 1200, 800);
+            }
 
             if(retVal == 0 && cfg.DevType == eDevType.VTIQ)
             {
@@ -205,9 +208,13 @@ namespace Lib_IQ_EoL.Test_Cases
 
             rheowinRetVal = 0;
             string fileOutputLoc = "";
-            // The job's own return value is overwritten by MoveJobResult, so the outcome depends
-            // on finding and moving the result file.
+            // A failed job returns 1; otherwise the outcome depends on finding and moving the
+            // result file.
             await Task.Run(() => rheowinRetVal = Rheowin_Ops.RunJob(testFile, fileOutputLoc, rtbLog, LogFile));
+            if (rheowinRetVal != 0)
+            {
+                return 1;
+            }
 
             string dataFileFullName = "";
             rheowinRetVal = MoveJobResult(testFile, ResultFolder, rtbLog, LogFile, out dataFileFullName);
