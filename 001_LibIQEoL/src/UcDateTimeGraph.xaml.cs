@@ -26,8 +26,8 @@ namespace Lib_IQ_EoL
     public partial class UcDateTimeGraph : UserControl
     {
         /// <summary>
-        /// Model shown by plot. Methods index its Axes by position: [0] is the date axis and [1]
-        /// the left value axis, in the order AddAxises adds them.
+        /// Model shown by plot. Methods index its Axes by position: [0] is the date axis, [1]
+        /// the left and [2] the right value axis, in the order AddAxises adds them.
         /// </summary>
         PlotModel plotMod;
 
@@ -72,8 +72,8 @@ namespace Lib_IQ_EoL
         }
 
         /// <summary>
-        /// Keep this order, since other methods reach the axes as Axes[0] and Axes[1]. The left
-        /// axis Key matches the YAxisKey that AddSeries sets by default.
+        /// Keep this order, since other methods reach the axes as Axes[0], Axes[1] and Axes[2].
+        /// The left axis Key matches the YAxisKey that AddSeries sets by default.
         /// </summary>
         private static PlotModel AddAxises(PlotModel pm)
         {
@@ -98,6 +98,14 @@ namespace Lib_IQ_EoL
                 TitleFont = "16",
                 TitleFontWeight = 700,
                 Title = "Production"
+            });
+
+            pm.Axes.Add(new LinearAxis
+            {
+                Position = AxisPosition.Right,
+                Key = eAxis.Right.ToString(),
+                TitleFont = "16",
+                TitleFontWeight = 700
             });
 
             return pm;
@@ -241,11 +249,12 @@ namespace Lib_IQ_EoL
 
                     try
                     {
-                        plot.Model.Axes[1].AbsoluteMaximum = maxZoom;
-                        plot.Model.Axes[1].AbsoluteMinimum = minZoom;
+                        Axis yAxis = ((StairStepSeries)plot.Model.Series[theIndex]).YAxis;
+                        yAxis.AbsoluteMaximum = maxZoom;
+                        yAxis.AbsoluteMinimum = minZoom;
 
-                        plot.Model.Axes[1].Maximum = maxZoom;
-                        plot.Model.Axes[1].Minimum = minZoom;
+                        yAxis.Maximum = maxZoom;
+                        yAxis.Minimum = minZoom;
 
                         double maxX = curPoints.Max(t => t.X);
                         double minX = curPoints.Min(t => t.X);

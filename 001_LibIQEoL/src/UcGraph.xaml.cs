@@ -41,17 +41,17 @@ namespace Lib_IQ_EoL
         {
             if (ax == eAxis.Bottom)
             {
-                OxyPlot.Axes.LinearAxis myAxis = (OxyPlot.Axes.LinearAxis)plotMod.Axes[0];
+                OxyPlot.Axes.Axis myAxis = plotMod.Axes[0];
                 plotMod.Axes[0] = MakeLinAxisLog(myAxis, yMin);
             }
             if (ax == eAxis.Left)
             {
-                OxyPlot.Axes.LinearAxis myAxis = (OxyPlot.Axes.LinearAxis)plotMod.Axes[1];
+                OxyPlot.Axes.Axis myAxis = plotMod.Axes[1];
                 plotMod.Axes[1] = MakeLinAxisLog(myAxis, yMin);
             }
             if (ax == eAxis.Right)
             {
-                OxyPlot.Axes.LinearAxis myAxis = (OxyPlot.Axes.LinearAxis)plotMod.Axes[2];
+                OxyPlot.Axes.Axis myAxis = plotMod.Axes[2];
                 plotMod.Axes[2] = MakeLinAxisLog(myAxis, yMin);
             }
             UpdateChart();
@@ -61,7 +61,7 @@ namespace Lib_IQ_EoL
         /// resolve. The range is fixed from yMin to 10000, and yMin must be positive for a log
         /// axis.
         /// </summary>
-        private OxyPlot.Axes.LogarithmicAxis MakeLinAxisLog(OxyPlot.Axes.LinearAxis linAx, double yMin = 1)
+        private OxyPlot.Axes.LogarithmicAxis MakeLinAxisLog(OxyPlot.Axes.Axis linAx, double yMin = 1)
         {
             var result = new OxyPlot.Axes.LogarithmicAxis() { Key = linAx.Key, Position = linAx.Position, Title = linAx.Title, MajorGridlineStyle = linAx.MajorGridlineStyle, MinorGridlineStyle = OxyPlot.LineStyle.None, TitleFontWeight = linAx.TitleFontWeight, Minimum = yMin, Maximum = 10000 };
             return result;
@@ -508,11 +508,17 @@ namespace Lib_IQ_EoL
         {
             if (isAutoScaleOn == true)
             {
-                // The Y ranges restart on every pass through these first-data flags. X is merged
-                // into whatever Limits already holds, so the autoscaled X range only widens
-                // between calls.
+                // The Y ranges restart on every pass through these first-data flags, and X through
+                // NaN. Absolute bounds left by a zoom to one series are cleared, so all data shows.
                 bool isY1axisFirstData = true;
                 bool isY2axisFirstData = true;
+                Limits.X.Min = double.NaN;
+                Limits.X.Max = double.NaN;
+                foreach (var ax in plotMod.Axes)
+                {
+                    ax.AbsoluteMinimum = double.MinValue;
+                    ax.AbsoluteMaximum = double.MaxValue;
+                }
                 for (int cc = 0; cc < plotMod.Series.Count; cc++)
                 {
                     if (plotMod.Series[cc] is StairStepSeries)
@@ -854,13 +860,13 @@ namespace Lib_IQ_EoL
                     double minLimit = _Min - d * 0.05;
                     try
                     {
-                        // The absolute limits also bound later panning and zooming on the left
-                        // axis until they are set again.
-                        plot.Model.Axes[1].AbsoluteMaximum = maxLimit;
-                        plot.Model.Axes[1].AbsoluteMinimum = minLimit;
+                        // The absolute limits also bound later panning and zooming on the
+                        // series' Y axis until the next autoscale pass clears them.
+                        s.YAxis.AbsoluteMaximum = maxLimit;
+                        s.YAxis.AbsoluteMinimum = minLimit;
 
-                        plot.Model.Axes[1].Maximum = maxLimit;
-                        plot.Model.Axes[1].Minimum = minLimit;
+                        s.YAxis.Maximum = maxLimit;
+                        s.YAxis.Minimum = minLimit;
 
                         double tMax = s.Points.Max(t => t.X);
                         double tMin = s.Points.Min(t => t.X);
@@ -897,7 +903,8 @@ namespace Lib_IQ_EoL
 
         }
         /// <summary>
-        /// Maximum comes first. This sets only the absolute bounds of the left axis.
+        /// Maximum comes first. This sets only the absolute bounds of the left axis; the next
+        /// autoscale pass clears them.
         /// </summary>
         public void SetYZoom(double yMax, double yMin)
         {
@@ -907,17 +914,19 @@ namespace Lib_IQ_EoL
 
         private void btApplyZoom_Click(object sender, RoutedEventArgs e)
         {
-            // Fields are assigned in order. If a box fails to parse, the fields before it keep
-            // their new values and the rest keep their old ones; the error itself is swallowed.
+            // The limits change only when all boxes parse. If one fails, the old limits stay, the
+            // redraw puts them back in the boxes and the error itself is swallowed.
             try
             {
+                ChartLimits newLimits = new ChartLimits();
                 // Parsed with the invariant culture, so a point is the decimal separator.
-                ConstLimits.X.Min = double.Parse(tbXMinLim.Text, NumberStyles.Any, CultureInfo.InvariantCulture);
-                ConstLimits.X.Max = double.Parse(tbXMaxLim.Text, NumberStyles.Any, CultureInfo.InvariantCulture);
-                ConstLimits.Y1.Min = double.Parse(tbY1MinLim.Text, NumberStyles.Any, CultureInfo.InvariantCulture);
-                ConstLimits.Y1.Max = double.Parse(tbY1MaxLim.Text, NumberStyles.Any, CultureInfo.InvariantCulture);
-                ConstLimits.Y2.Min = double.Parse(tbY2MinLim.Text, NumberStyles.Any, CultureInfo.InvariantCulture);
-                ConstLimits.Y2.Max = double.Parse(tbY2MaxLim.Text, NumberStyles.Any, CultureInfo.InvariantCulture);
+                newLimits.X.Min = double.Parse(tbXMinLim.Text, NumberStyles.Any, CultureInfo.InvariantCulture);
+                newLimits.X.Max = double.Parse(tbXMaxLim.Text, NumberStyles.Any, CultureInfo.InvariantCulture);
+                newLimits.Y1.Min = double.Parse(tbY1MinLim.Text, NumberStyles.Any, CultureInfo.InvariantCulture);
+                newLimits.Y1.Max = double.Parse(tbY1MaxLim.Text, NumberStyles.Any, CultureInfo.InvariantCulture);
+                newLimits.Y2.Min = double.Parse(tbY2MinLim.Text, NumberStyles.Any, CultureInfo.InvariantCulture);
+                newLimits.Y2.Max = double.Parse(tbY2MaxLim.Text, NumberStyles.Any, CultureInfo.InvariantCulture);
+                ConstLimits = newLimits;
             }
             catch { }
             UpdateChart();
@@ -945,7 +954,7 @@ namespace Lib_IQ_EoL
             {
                 // The file format is "Signal Name:" followed by "Axis Key:", which creates the
                 // series. Then come "x ; y" lines appended to the most recently created series.
-                // Lines that split into other than two fields are ignored.
+                // Lines that are not two numbers, or come before any series, are ignored.
                 string[] lines = File.ReadAllLines(openF.FileName);
                 string sigName = "";
                 for (int i = 0; i < lines.Length; i++)
@@ -969,12 +978,12 @@ namespace Lib_IQ_EoL
                     else
                     {
                         string[] vals = line.Split(new char[] { ';' });
-                        if (vals.Length == 2)
+                        // Commas become points before parsing, so values written under a
+                        // comma-decimal culture still load.
+                        if (vals.Length == 2 && plotMod.Series.Count > 0
+                            && double.TryParse(vals[0].Replace(',', '.'), NumberStyles.Any, CultureInfo.InvariantCulture, out double x)
+                            && double.TryParse(vals[1].Replace(',', '.'), NumberStyles.Any, CultureInfo.InvariantCulture, out double y))
                         {
-                            // Commas become points before parsing, so values written under a
-                            // comma-decimal culture still load.
-                            double x = double.Parse(vals[0].Replace(',', '.'), NumberStyles.Any, CultureInfo.InvariantCulture);
-                            double y = double.Parse(vals[1].Replace(',', '.'), NumberStyles.Any, CultureInfo.InvariantCulture);
                             this.AddData(x, y);
                         }
                     }
