@@ -1075,14 +1075,15 @@ namespace Lib_IQ_EoL
             {
                 using (Process exeProcess = Process.Start(startInfo))
                 {
-                    while (!exeProcess.HasExited)
+                    string line;
+                    // Output is logged line by line to its end, including what is still buffered
+                    // when the process exits.
+                    while ((line = exeProcess.StandardOutput.ReadLine()) != null)
                     {
-                        // Output is logged line by line until the process exits; anything still
-                        // buffered after the exit is not read.
-                        string line = exeProcess.StandardOutput.ReadLine();
                         Console.WriteLine(line);
                         InternalLogMsg(line);
                     }
+                    exeProcess.WaitForExit();
                     retVal = exeProcess.ExitCode;
                 }
             }

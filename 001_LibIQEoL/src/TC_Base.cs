@@ -371,11 +371,11 @@ namespace Lib_IQ_EoL
             int retVal = 0;
             FileInfo fi = new FileInfo(jobFile);
             // For job "a.rwj" the source is "a.txt" in the fixed data folder and the copy is
-            // "a_Rheowin.txt" in ResultFolder.
+            // "a_Rheowin.txt" in ResultFolder. Without a ResultFolder (no log file) the move fails.
             string rheoWinResultName = fi.Name.Replace(".rwj", ".txt");
             string RheoWinPath = @"C:\Users\Public\Documents\Thermo\RheoWin\DATA";
             string sourcePath = Path.Combine(RheoWinPath, rheoWinResultName);
-            string tDestination = Path.Combine(ResultFolder, fi.Name.Replace(".rwj", "_Rheowin.txt"));
+            string tDestination = ResultFolder == null ? null : Path.Combine(ResultFolder, fi.Name.Replace(".rwj", "_Rheowin.txt"));
             try
             {
                 // The source is deleted only after the copy succeeded, so a failed copy leaves it

@@ -202,6 +202,7 @@ namespace IQ_FW_Update
                 }
                 finally
                 {
+                    sender.Close();
                     stopWatch.Stop();
 
                     // Seconds with one decimal, e.g. 12345 ms gives "12.3". This runs for every

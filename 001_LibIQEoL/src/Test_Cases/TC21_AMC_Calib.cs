@@ -133,6 +133,7 @@ namespace Lib_IQ_EoL.Test_Cases
             catch (Exception e)
             {
                 InternalLogMsg("Error parsing Rheowin Data:" + e.Message);
+                eNET.ChangeCorrection(eCorrections.AMC, true);
                 return 1;
             }
 
@@ -165,7 +166,16 @@ namespace Lib_IQ_EoL.Test_Cases
             await (tJob);
 
             if (rheowinRetVal != 0 || TC_Base.MoveJobResult(testFile, ResultFolder, rtbLog, LogFile, out destination) != 0) { return 1; }
-            CSV_Data data_new = new CSV_Data(destination);
+            CSV_Data data_new;
+            try
+            {
+                data_new = new CSV_Data(destination);
+            }
+            catch (Exception e)
+            {
+                InternalLogMsg("Error parsing Rheowin Data:" + e.Message);
+                return 1;
+            }
             InternalLogMsg("Test result file read from " + destination + " .");
             retVal = EvaluateAfterCalib(data_new, ucPlot);
             if (retVal != 0)

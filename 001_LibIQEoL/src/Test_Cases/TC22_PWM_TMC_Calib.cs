@@ -174,6 +174,7 @@ namespace Lib_IQ_EoL.Test_Cases
             catch (System.Exception ex)
             {
                 InternalLogMsg("Error parsing Rheowin Data:" + ex.Message);
+                SetNormalMode();
                 return 1;
             }
 
@@ -226,7 +227,17 @@ namespace Lib_IQ_EoL.Test_Cases
                 return 1;
             }
 
-            var dataAfterCalib = new CSV_Data(destination);
+            CSV_Data dataAfterCalib;
+            try
+            {
+                dataAfterCalib = new CSV_Data(destination);
+            }
+            catch (System.Exception ex)
+            {
+                InternalLogMsg("Error parsing Rheowin Data:" + ex.Message);
+                SetNormalMode();
+                return 1;
+            }
 
             InternalLogMsg("Test result file read from " + destination + " .");
 

@@ -155,14 +155,22 @@ namespace Lib_IQ_EoL.Test_Cases
                 return 1;
             }
 
-            CSV_Data result = new(csvLoc);
+            try
+            {
+                CSV_Data result = new(csvLoc);
 
-            InternalLogMsg("Test result file read from " + csvLoc + " .");
+                InternalLogMsg("Test result file read from " + csvLoc + " .");
 
-            retVal = EvaluteAfterCalib(result, ucPlot);
+                retVal = EvaluteAfterCalib(result, ucPlot);
+            }
+            catch (Exception ex)
+            {
+                InternalLogMsg("Error parsing Rheowin Data:" + ex.Message);
+                retVal = 1;
+            }
 
             // PWM-only mode is left and SW correction re-enabled whatever the evaluation result
-            // was.
+            // was, also when the result could not be read or evaluated.
             eNET.SendIsPWMOnly(false);
             await Task.Delay(5);
 

@@ -220,7 +220,16 @@ namespace Lib_IQ_EoL.Test_Cases
             rheowinRetVal = MoveJobResult(testFile, ResultFolder, rtbLog, LogFile, out dataFileFullName);
             if (rheowinRetVal == 0)
             {
-                CSV_Data data = new CSV_Data(dataFileFullName);
+                CSV_Data data;
+                try
+                {
+                    data = new CSV_Data(dataFileFullName);
+                }
+                catch (Exception ex)
+                {
+                    InternalLogMsg("Error parsing Rheowin Data:" + ex.Message);
+                    return 1;
+                }
                 InternalLogMsg($"Test result file read from {dataFileFullName} .");
 
                 rheowinRetVal = EvaluteTempEffort(data, ucPlot);
