@@ -40,8 +40,7 @@ namespace LibENET
 
         public static float GetNextFloat(byte[] bytes, ref int CurIndex)
         {
-            var test = bytes.Skip(CurIndex).Take(4).ToArray();
-            float val = BitConverter.ToSingle(test, 0);
+            float val = BitConverter.ToSingle(bytes.Skip(CurIndex).Take(4).ToArray(), 0);
             CurIndex += 4;
             return val;
         }

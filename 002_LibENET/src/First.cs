@@ -1,5 +1,3 @@
-using LibENET;
-
 namespace LibENET
 {
     public enum eDevType

@@ -39,8 +39,8 @@ namespace LibENET
             Phicalc.Add(Phi.Last());
             // Mcalc is the fitted line M = Phi * fB + fA at the first and last angle, e.g. Phi 2,
             // fB 0.5, fA 1 gives 2.
-            Mcalc.Add(((Phi.First()) * fB) + fA);
-            Mcalc.Add(((Phi.Last()) * fB) + fA);
+            Mcalc.Add(Phi.First() * fB + fA);
+            Mcalc.Add(Phi.Last() * fB + fA);
 
         }
         public static float[] ToFloatArray(byte[] array)
@@ -58,10 +58,9 @@ namespace LibENET
 
         public byte[] StringToBa(string str, int Size)
         {
-            List<byte> t = new List<byte>();
             // Drops every zero byte of the UTF-16 encoding, so ASCII text becomes one byte per
             // character before zero padding up to Size.
-            t = Encoding.Unicode.GetBytes(str).Where(s => s != 0).ToList();
+            List<byte> t = Encoding.Unicode.GetBytes(str).Where(s => s != 0).ToList();
 
             // If the text is already longer than Size, need is negative and nothing is added or
             // cut.
@@ -69,7 +68,7 @@ namespace LibENET
 
             for (int i = 0; i < need; i++)
             {
-                t.Add((byte)(0));
+                t.Add(0);
             }
 
             return t.ToArray();

@@ -117,8 +117,8 @@ namespace LibENET
         }
         private static void ParseVal(ref float valToGo, string s, string searchText)
         {
-            // Appending the colon keeps T from matching inside t-free keys only partly; T: still
-            // also matches PhiAbsMean-free tokens ending in T, such as dT:.
+            // Appending the colon matches only the end of a key, so "T:" skips "fTau0:", but a
+            // longer key that ends the same way, such as "dT:", still matches.
             searchText += ":";
             if (s.Contains(searchText))
             {

@@ -158,10 +158,9 @@ namespace LibENET
         /// </summary>
         public byte[] StringToBa(string str, int Size)
         {
-            List<byte> lst = new List<byte>();
-            lst = Encoding.Unicode.GetBytes(str).Where(s => s != 0).Take(Size).ToList();
+            List<byte> lst = Encoding.Unicode.GetBytes(str).Where(s => s != 0).Take(Size).ToList();
 
-            var remainingBytes = Size - (lst.Count);
+            var remainingBytes = Size - lst.Count;
             for (int i = 0; i < remainingBytes; i++)
             {
                 lst.Add(0x00);

@@ -37,7 +37,7 @@ namespace LibENET
         /// Record layout: two UInt16 header values, then seven UInt16 fields per touch, read in the
         /// order below. A record count of 3 needs 4 + 3 * 14 = 46 bytes.
         /// </summary>
-        public static List<LibENET.TouchData> BytesToTouchData(byte[] bytes)
+        public static List<TouchData> BytesToTouchData(byte[] bytes)
         {
             List<TouchData> t = new List<TouchData>();
             int ix = 0;
