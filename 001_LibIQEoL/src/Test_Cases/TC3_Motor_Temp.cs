@@ -65,13 +65,13 @@ namespace Lib_IQ_EoL.Test_Cases
 
             StartTestLog();
 
-            int a = 0;
+            int hmiResetCount = 0;
 
-            // The diagnose call returns a count through a. Any positive count fails at once,
+            // The diagnose call returns the HMI reset count. Any positive count fails at once,
             // before the clock is set, and no end-of-test log is written.
-            InternalLogMsg("Diagnose:" + eNET.GetDiagnosePC(ref a));
+            InternalLogMsg("Diagnose:" + eNET.GetDiagnosePC(ref hmiResetCount));
 
-            if (a > 0)
+            if (hmiResetCount > 0)
             {
                 InternalLogMsg("ERROR : HMI RESETS ARE DETECTED. CHECK HMI KABEL SHIELDING", eLogMsgColor.Error);
                 return 1;
@@ -190,9 +190,9 @@ namespace Lib_IQ_EoL.Test_Cases
                         // in case of AUX 1, we have 2 additional sensors to check both located left and right of the bearing on fan tube...
                         if (cfg.DevType == LibENET.eDevType.MARS)
                         {
-                            bool vr1 = CompareVal(stp.fT1Fn, pars.MotorTempMax, pars.MotorTempMin, "Outer Ring FN", "F3");
-                            bool ve1 = CompareVal(stp.fT2Fn, pars.MotorTempMax, pars.MotorTempMin, "Inner Ring FN", "F3");
-                            if (vr1 == false || ve1 == false)
+                            bool outerRingOk = CompareVal(stp.fT1Fn, pars.MotorTempMax, pars.MotorTempMin, "Outer Ring FN", "F3");
+                            bool innerRingOk = CompareVal(stp.fT2Fn, pars.MotorTempMax, pars.MotorTempMin, "Inner Ring FN", "F3");
+                            if (outerRingOk == false || innerRingOk == false)
                             {
                                 retVal = 1;
                                 break;
