@@ -46,8 +46,8 @@ namespace Lib_IQ_EoL.Test_Cases
             InternalLogMsg("Resetting the old temperature module parameters..");
             // Zeroed first, so a run that fails before the end leaves both offsets at 0 rather
             // than at an earlier value.
-            this.eNET.SetDeviceParameter(37, 0.0);
-            this.eNET.SetDeviceParameter(38, 0.0);
+            this.eNET.SetDeviceParameter(eDevPar.TIVA_T1_OFFSET, 0.0);
+            this.eNET.SetDeviceParameter(eDevPar.TIVA_T2_OFFSET, 0.0);
             await Task.Delay(1000);
 
             ReadAllTempData allDAta = eNET.GetAllTempData(cfg.DevType);
@@ -157,7 +157,7 @@ namespace Lib_IQ_EoL.Test_Cases
                 // Average throws on an empty list, so at least one sample must have been accepted.
                 double avgLowerTemp = listLowerVals.Average();
                 InternalLogMsg("Setting Lower temperature module offset: " + avgLowerTemp.ToString("F5"));
-                this.eNET.SetDeviceParameter(37, avgLowerTemp);
+                this.eNET.SetDeviceParameter(eDevPar.TIVA_T1_OFFSET, avgLowerTemp);
                 switch (cfg.DevType)
                 {
                     case eDevType.Unknown:
@@ -165,7 +165,7 @@ namespace Lib_IQ_EoL.Test_Cases
                     case eDevType.MARS: // MIQ has the Upper Temp. measured by BUS
                         double avgUpperTemp = listUpperVals.Average();
                         InternalLogMsg("Setting Upper temperature module offset: " + avgUpperTemp.ToString("F5"));
-                        this.eNET.SetDeviceParameter(38, avgUpperTemp);
+                        this.eNET.SetDeviceParameter(eDevPar.TIVA_T2_OFFSET, avgUpperTemp);
 
                         double HXtempAvg = listLowerHXVals.Average();
                         InternalLogMsg("Average HX Temp Value: " + HXtempAvg.ToString("F1"));
