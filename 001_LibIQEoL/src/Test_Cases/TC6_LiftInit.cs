@@ -126,7 +126,7 @@ namespace Lib_IQ_EoL.Test_Cases
                         // is set to 0.
                         var offset = (newLiftPos - 230) / 1000 - 0.0005;
                         eNET.SetLiftSpeed(0);
-                        eNET.SetDeviceParameter(54, offset);
+                        eNET.SetDeviceParameter(eDevPar.TIVA_LiftOffset, offset);
                         await Task.Delay(1000);
                         InternalLogMsg($"Lift reached mechanical end position in {oldLiftPos.ToString()} mm");
                         InternalLogMsg($"Offset learned {(offset*1000).ToString()} mm", eLogMsgColor.Indigo);
@@ -175,15 +175,15 @@ namespace Lib_IQ_EoL.Test_Cases
         int CheckLiftPos(double maxLim, double minLim)
         {
             int retVal = 1;
-            double liftMax = eNET.GetLiftPos();
-            if (CompareVal(liftMax, maxLim, minLim, "Lift Position", "F3"))
+            double liftPos = eNET.GetLiftPos();
+            if (CompareVal(liftPos, maxLim, minLim, "Lift Position", "F3"))
             {
                 retVal =  0;
             }
             else
             {
                 // A negative reading is logged as an encoder error. Any out-of-window value fails.
-                if (liftMax < 0)
+                if (liftPos < 0)
                 {
                     InternalLogMsg($"Linear Encoder Error !", eLogMsgColor.Error);
                 }
