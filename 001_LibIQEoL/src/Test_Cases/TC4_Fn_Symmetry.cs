@@ -43,12 +43,10 @@ namespace Lib_IQ_EoL.Test_Cases
 
 			StartTestLog();
 			string strSensLimits;
-			int rRemGeo;
 			int retVal = 0;
 
 			// Removing geo
-			rRemGeo = await RemoveMeasGeo();
-			retVal = rRemGeo;
+			retVal = await RemoveMeasGeo();
 
 			if (retVal == 0)
 			{
@@ -75,13 +73,11 @@ namespace Lib_IQ_EoL.Test_Cases
 					await Task.Delay(500);
 
 					await Task.Delay(100);
-					int rFn = await WaitUntilFnIsNull();
-					retVal = rFn;
+					retVal = await WaitUntilFnIsNull();
 					
 					if (retVal == 0)
 					{
-						int rEvalFn = await EvaluateFn();
-						retVal = rEvalFn;
+						retVal = await EvaluateFn();
 
 						if (retVal == 0)
 							break;
@@ -122,8 +118,7 @@ namespace Lib_IQ_EoL.Test_Cases
 			}
 			this.pars.MeasuredFnRaw = listFnRaw.Average();
 
-			bool b = this.CompareVal(this.pars.MeasuredFnRaw, this.pars.FnRawMax, this.pars.FnRawMin, "Fn Raw", "F3");
-			if (b)
+			if (this.CompareVal(this.pars.MeasuredFnRaw, this.pars.FnRawMax, this.pars.FnRawMin, "Fn Raw", "F3"))
 			{
 				await Task.Delay(100);
 			}
