@@ -44,7 +44,7 @@ namespace Lib_IQ_EoL.Test_Cases
             {
                 // Number of 10 s polls that fit into WaitTime minutes, e.g. 5 min gives 5 * 60000
                 // / 10000 = 30 polls.
-                int LoopCnt = (int)(WaitTime * (60.0 * 1000) / (double)LoopTime);
+                int LoopCnt = (int)(WaitTime * (60.0 * 1000) / LoopTime);
                 for (int i = 0; i < LoopCnt; i++)
                 {
                     tData = TouchData.BytesToTouchData(eNET.GetBinaryFromENET("T_TS"));
