@@ -384,7 +384,7 @@ namespace Lib_IQ_EoL.Test_Cases
             var phiData = data.data.FirstOrDefault(s => s.DataName.Contains("Phi-abs")).Data;
             // This converts radians to degrees, so the list holds degrees. For example, π becomes
             // 180.
-            var phiRad = phiData.Select(s => s * 180 / Math.PI).ToList();
+            var phiDeg = phiData.Select(s => s * 180 / Math.PI).ToList();
 
             plot.ChangeAxisName(eAxis.Left, m.DataName);
             plot.ChangeAxisName(eAxis.Bottom, "Phi Abs (degree)");
@@ -396,10 +396,10 @@ namespace Lib_IQ_EoL.Test_Cases
 
             // The torque series must have at least as many samples as the angle series, otherwise
             // indexing throws.
-            for (int i = 0; i < phiRad.Count; i++)
+            for (int i = 0; i < phiDeg.Count; i++)
             {
                 float f = (float)m.Data[i];
-                float p = (float)phiRad[i];
+                float p = (float)phiDeg[i];
 
                 tempRes.Add(new LibENET.BR_Data() { fPhiAbs = p, fMoment = f });
             }
@@ -411,7 +411,7 @@ namespace Lib_IQ_EoL.Test_Cases
             var subName = "After PWM-TMC Correct. - Torque vs Phi Abs -- Max Torq:" + maxDiff.ToString("F1") + "µNm";
 
             plot.AddLineSeries(subName, eAxis.Left, true, OxyPlot.LineStyle.Solid, OxyPlot.MarkerType.None, 5);
-            plot.AddDataList(phiRad, m.Data);
+            plot.AddDataList(phiDeg, m.Data);
 
             Annotation += Environment.NewLine + "Max Torque Variation After Correction: " + maxDiff.ToString("F2") + "µNm";
 
