@@ -195,9 +195,9 @@ namespace Lib_IQ_EoL.Test_Cases
 
             // The largest absolute raw torque is shown in the title and annotation only and is not
             // part of the pass criterion.
-            double MaxTorqAvg = measDatas.Max(s => Math.Abs(s.Torque));
+            double maxAbsTorq = measDatas.Max(s => Math.Abs(s.Torque));
 
-            string title = "After Correct. - Torque vs Phi Abs -- Max Torq:" + MaxTorqAvg.ToString("F1");
+            string title = "After Correct. - Torque vs Phi Abs -- Max Torq:" + maxAbsTorq.ToString("F1");
 
             plot.AddLineSeries(title, eAxis.Left, true, LineStyle.None, MarkerType.Diamond, 2);
 
@@ -210,22 +210,22 @@ namespace Lib_IQ_EoL.Test_Cases
                 return retVal;
             }
 
-            // ys takes the bin centre angles (X) and fs the mean torques (Y), and they are passed
-            // to CreateFFT in that order.
-            List<double> ys = datForFFT.Select(s => s.X).ToList();
-            List<double> fs = datForFFT.Select(s => s.Y).ToList();
+            // xVals takes the bin centre angles (X) and yVals the mean torques (Y), and they are
+            // passed to CreateFFT in that order.
+            List<double> xVals = datForFFT.Select(s => s.X).ToList();
+            List<double> yVals = datForFFT.Select(s => s.Y).ToList();
 
             var harmonicsToChart = new List<int>();
             // Only DC and the 4th harmonic are charted.
             harmonicsToChart.Add(0); //DC
             harmonicsToChart.Add(4);
 
-            FFT_Ops.CreateFFT(ys, fs, plot, ucPlotAMC_FFT, harmonicsToChart, FFT_Cnt);
+            FFT_Ops.CreateFFT(xVals, yVals, plot, ucPlotAMC_FFT, harmonicsToChart, FFT_Cnt);
 
             double amplitude = FFT_Ops.GetAmpOfHarm(4);
             double phase = FFT_Ops.GetPhaseOfHarm(4);
 
-            Annotation += Environment.NewLine + "Max Torque After Correction: " + MaxTorqAvg.ToString("F2") + "µNm";
+            Annotation += Environment.NewLine + "Max Torque After Correction: " + maxAbsTorq.ToString("F2") + "µNm";
             Annotation += Environment.NewLine + "After Correction - 4th Harmonic " + Get4thHarmAnnot();
             Annotation += Environment.NewLine + "Graph generated at: " + DateTime.Now.ToString("dd.MM.yyyy - HH:mm:ss");
 
@@ -333,8 +333,8 @@ namespace Lib_IQ_EoL.Test_Cases
             {
                 // Bins split 0..360 deg into FFT_Point_Cnt equal slices. For 256 that is 1.40625
                 // deg wide, so bin 1 spans 1.40625..2.8125 with centre 2.109375.
-                double MinAngle = i * 360.0 / (double)FFT_Point_Cnt;
-                double MaxAngle = (i + 1) * 360.0 / (double)FFT_Point_Cnt;
+                double MinAngle = i * 360.0 / FFT_Point_Cnt;
+                double MaxAngle = (i + 1) * 360.0 / FFT_Point_Cnt;
 
                 // Both bounds are strict, so a sample lying exactly on a bin edge (for example 0
                 // or 1.40625) falls into no bin.
@@ -392,22 +392,22 @@ namespace Lib_IQ_EoL.Test_Cases
 
             for (int i = 0; i < FFT_Point_Cnt; i++)
             {
-                double MinAngle = i * 360.0 / (double)FFT_Point_Cnt;
-                double MaxAngle = (i + 1) * 360.0 / (double)FFT_Point_Cnt;
+                double MinAngle = i * 360.0 / FFT_Point_Cnt;
+                double MaxAngle = (i + 1) * 360.0 / FFT_Point_Cnt;
 
                 var indiceList = measDatas.FindIndices(s => s.PhiAbs > MinAngle && s.PhiAbs < MaxAngle).ToList();
 
                 double meanAngle = 1.0 / 2.0 * (MinAngle + MaxAngle);
 
-                double meanTorque = 0.0;
+                double meanOmega = 0.0;
                 for (int ii = 0; ii < indiceList.Count(); ii++)
                 {
-                    meanTorque += measDatas[indiceList[ii]].Omega;
+                    meanOmega += measDatas[indiceList[ii]].Omega;
                 }
 
-                meanTorque = meanTorque / indiceList.Count();
+                meanOmega = meanOmega / indiceList.Count();
 
-                datForFFT.Add(new DataPoint(meanAngle, meanTorque));
+                datForFFT.Add(new DataPoint(meanAngle, meanOmega));
 
                 Console.WriteLine("For Angle:" + datForFFT[i].X.ToString() + "   Omega:" + datForFFT[i].Y.ToString() + $" with Indice Count:{indiceList.Count}");
             }
@@ -424,7 +424,7 @@ namespace Lib_IQ_EoL.Test_Cases
             harmonicsToChart.Add(0); //DC
             harmonicsToChart.Add(4);
 
-            FFT_Ops.CreateFFT(xs, ys, plot, ucPlotAMC_FFT, harmonicsToChart, 256);
+            FFT_Ops.CreateFFT(xs, ys, plot, ucPlotAMC_FFT, harmonicsToChart, FFT_Point_Cnt);
 
             double amplitude = FFT_Ops.GetAmpOfHarm(4);
             double phase = FFT_Ops.GetPhaseOfHarm(4);
