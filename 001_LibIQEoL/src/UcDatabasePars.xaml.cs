@@ -53,8 +53,7 @@ namespace Lib_IQ_EoL
             string val = "";
             try
             {
-                var res = listPars.Where(s => s.lblName.Content.ToString() == fieldName).FirstOrDefault().lblVal.Text;
-                val = res;
+                val = listPars.Where(s => s.lblName.Content.ToString() == fieldName).FirstOrDefault().lblVal.Text;
             }
             catch (Exception ex)
             {
