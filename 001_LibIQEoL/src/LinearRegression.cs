@@ -19,7 +19,7 @@ namespace Lib_IQ_EoL
         public double slope;
         public double offset;
         /// <summary>
-        /// Least squares from running sums; the avg names hold sums. Returns {slope, offset}.
+        /// Least squares from running sums. Returns {slope, offset}.
         /// Example: points (0,1), (1,3), (2,5) give n=3, Σx=3, Σy=9, Σxy=13, Σxx=5, so slope =
         /// (39−27)/(15−9) = 2 and offset = (9−6)/3 = 1. If all x are equal the denominator is zero
         /// and the results become infinite or NaN. yList needs at least xList.Count entries.
@@ -27,10 +27,10 @@ namespace Lib_IQ_EoL
         public static double[] calculateLinearRegression(List<double> xList, List<double> yList)
         {
             double[] retVal = new double[2];
-            double avgX = 0.0;
-            double avgY = 0.0;
-            double avgXY = 0.0;
-            double avgXX = 0.0;
+            double sumX = 0.0;
+            double sumY = 0.0;
+            double sumXY = 0.0;
+            double sumXX = 0.0;
 
             double slope = 0;
             double offset = 0.0;
@@ -45,14 +45,14 @@ namespace Lib_IQ_EoL
             foreach (Point point in pts)
             {
 
-                avgX = avgX + point.X;
-                avgY = avgY + point.Y;
-                avgXX = avgXX + (point.X * point.X);
-                avgXY = avgXY + (point.X * point.Y);
+                sumX = sumX + point.X;
+                sumY = sumY + point.Y;
+                sumXX = sumXX + (point.X * point.X);
+                sumXY = sumXY + (point.X * point.Y);
             }
 
-            slope = ((numPoints * avgXY) - (avgX * avgY)) / ((numPoints * avgXX) - (avgX * avgX));
-            offset = ((avgY - (slope * avgX)) / numPoints);
+            slope = ((numPoints * sumXY) - (sumX * sumY)) / ((numPoints * sumXX) - (sumX * sumX));
+            offset = ((sumY - (slope * sumX)) / numPoints);
 
             retVal[0] = slope;
             retVal[1] = offset;
