@@ -54,16 +54,16 @@ namespace Lib_IQ_EoL
         /// </summary>
         public void addPadding(double xPad, double yPad)
         {
-            double tmp;
-            tmp = ((Y1.Max - Y1.Min) * yPad);
+            double y1d;
+            y1d = ((Y1.Max - Y1.Min) * yPad);
             var y2d = ((Y2.Max - Y2.Min) * yPad);
             var xpd = ((X.Max - X.Min) * xPad);
 
             X.Min -= xpd;
-            Y1.Min -= tmp;
+            Y1.Min -= y1d;
             Y2.Min -= y2d;
             X.Max += xpd;
-            Y1.Max += tmp;
+            Y1.Max += y1d;
             Y2.Max += y2d;
 
             if (X.Min == X.Max)
