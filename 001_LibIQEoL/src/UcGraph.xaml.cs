@@ -41,18 +41,15 @@ namespace Lib_IQ_EoL
         {
             if (ax == eAxis.Bottom)
             {
-                OxyPlot.Axes.Axis myAxis = plotMod.Axes[0];
-                plotMod.Axes[0] = MakeLinAxisLog(myAxis, yMin);
+                plotMod.Axes[0] = MakeLinAxisLog(plotMod.Axes[0], yMin);
             }
             if (ax == eAxis.Left)
             {
-                OxyPlot.Axes.Axis myAxis = plotMod.Axes[1];
-                plotMod.Axes[1] = MakeLinAxisLog(myAxis, yMin);
+                plotMod.Axes[1] = MakeLinAxisLog(plotMod.Axes[1], yMin);
             }
             if (ax == eAxis.Right)
             {
-                OxyPlot.Axes.Axis myAxis = plotMod.Axes[2];
-                plotMod.Axes[2] = MakeLinAxisLog(myAxis, yMin);
+                plotMod.Axes[2] = MakeLinAxisLog(plotMod.Axes[2], yMin);
             }
             UpdateChart();
         }
@@ -63,8 +60,7 @@ namespace Lib_IQ_EoL
         /// </summary>
         private OxyPlot.Axes.LogarithmicAxis MakeLinAxisLog(OxyPlot.Axes.Axis linAx, double yMin = 1)
         {
-            var result = new OxyPlot.Axes.LogarithmicAxis() { Key = linAx.Key, Position = linAx.Position, Title = linAx.Title, MajorGridlineStyle = linAx.MajorGridlineStyle, MinorGridlineStyle = OxyPlot.LineStyle.None, TitleFontWeight = linAx.TitleFontWeight, Minimum = yMin, Maximum = 10000 };
-            return result;
+            return new OxyPlot.Axes.LogarithmicAxis() { Key = linAx.Key, Position = linAx.Position, Title = linAx.Title, MajorGridlineStyle = linAx.MajorGridlineStyle, MinorGridlineStyle = OxyPlot.LineStyle.None, TitleFontWeight = linAx.TitleFontWeight, Minimum = yMin, Maximum = 10000 };
         }
         private ChartLimits ConstLimits = new ChartLimits();
 
