@@ -124,7 +124,7 @@ namespace Lib_IQ_EoL
                 // This relies on both queries returning entries in the same order, so portsVar[i]
                 // belongs to hardwareIDs[i]. Only the last HardwareID entry of each device is
                 // checked.
-                var hardwareIDvar = searcher.Get().Cast<ManagementBaseObject>().ToList().Select(p => p["hardwareid"] as object).ToList();
+                var hardwareIDvar = searcher.Get().Cast<ManagementBaseObject>().ToList().Select(p => p["hardwareid"]).ToList();
 
                 List<string> hardwareIDs = new List<string>();
                 for (int i = 0; i < hardwareIDvar.Count; i++)
@@ -161,13 +161,13 @@ namespace Lib_IQ_EoL
         private string Get_PID(string deviceId)
         {
             string PID = "";
-            int PIDIndex = deviceId.IndexOf("VID_");
-            int VIDIndex = deviceId.IndexOf("PID_");
+            int VIDIndex = deviceId.IndexOf("VID_");
+            int PIDIndex = deviceId.IndexOf("PID_");
 
             // check for illegal string
-            if (PIDIndex != -1 && VIDIndex != -1)
+            if (VIDIndex != -1 && PIDIndex != -1)
             {
-                PID = deviceId.Substring(VIDIndex + 4, 4);
+                PID = deviceId.Substring(PIDIndex + 4, 4);
             }
 
             return PID;
@@ -179,17 +179,17 @@ namespace Lib_IQ_EoL
         /// </summary>
         private string Get_COM_Name(string friendlyName)
         {
-            string PID = "";
+            string COMName = "";
             int COMStart = friendlyName.IndexOf("(");
             int COMEnd = friendlyName.IndexOf(")");
 
             // check for illegal string
             if (COMStart != -1 && COMEnd != -1)
             {
-                PID = friendlyName.Substring(COMStart + 1, COMEnd - COMStart - 1);
+                COMName = friendlyName.Substring(COMStart + 1, COMEnd - COMStart - 1);
             }
 
-            return PID;
+            return COMName;
         }
 
         public static List<string> GetAllSerialPortNames()
@@ -206,9 +206,7 @@ namespace Lib_IQ_EoL
 
                 // Each entry looks like "COM5 - USB Serial Port (COM5)". Matching on "COM5)" keeps
                 // COM1 from matching COM10. A port with no WMI entry gives "COM3 - ".
-                var diCEnter2 = ports.Select(n => $"{n} - {listOfPortsFriendlyNames.FirstOrDefault(s => s.Contains(n + ")"))}").ToList();
-
-                return diCEnter2;
+                return ports.Select(n => $"{n} - {listOfPortsFriendlyNames.FirstOrDefault(s => s.Contains(n + ")"))}").ToList();
             }
         }
 
