@@ -19,29 +19,29 @@ namespace Lib_IQ_EoL
         {
             // CodeBase is a file URI. Stripping the scheme, turning slashes into backslashes and
             // unescaping (%20 becomes a space) yields a local path for File.Exists.
-            string buildVersion = assembly.GetName().CodeBase;
-            buildVersion = buildVersion.Replace("file:///", "");
-            buildVersion = buildVersion.Replace("file:", "");
-            buildVersion = buildVersion.Replace("/", "\\");
-            buildVersion = Uri.UnescapeDataString(buildVersion);
-            if (File.Exists(buildVersion))
+            string assemblyPath = assembly.GetName().CodeBase;
+            assemblyPath = assemblyPath.Replace("file:///", "");
+            assemblyPath = assemblyPath.Replace("file:", "");
+            assemblyPath = assemblyPath.Replace("/", "\\");
+            assemblyPath = Uri.UnescapeDataString(assemblyPath);
+            if (File.Exists(assemblyPath))
             {
                 // Offset 60 of a PE file holds the 4-byte offset of the "PE\0\0" signature, and
                 // the 20-byte file header follows that signature.
                 const int dataOffset = 60;
-                const int pofOfNetHeaderPof = 4;
+                const int peHeaderPointerSize = 4;
 
                 // Sized for the 20-byte header, which also fits the 4-byte reads.
-                byte[] imageFileHeaderBytes = new byte[Math.Max(Marshal.SizeOf(typeof(_IMAGE_FILE_HEADER)), pofOfNetHeaderPof)];
+                byte[] imageFileHeaderBytes = new byte[Math.Max(Marshal.SizeOf(typeof(_IMAGE_FILE_HEADER)), peHeaderPointerSize)];
 
-                using (FileStream stream = new FileStream(buildVersion, FileMode.Open, FileAccess.Read))
+                using (FileStream stream = new FileStream(assemblyPath, FileMode.Open, FileAccess.Read))
                 {
                     stream.Position = dataOffset;
-                    stream.Read(imageFileHeaderBytes, 0, pofOfNetHeaderPof);
+                    stream.Read(imageFileHeaderBytes, 0, peHeaderPointerSize);
                     // Little-endian read of that offset, then a jump to the signature.
                     stream.Position = BitConverter.ToUInt32(imageFileHeaderBytes, 0);
                     // Skips the 4-byte signature so the next read starts at the file header.
-                    stream.Read(imageFileHeaderBytes, 0, pofOfNetHeaderPof);
+                    stream.Read(imageFileHeaderBytes, 0, peHeaderPointerSize);
                     stream.Read(imageFileHeaderBytes, 0, imageFileHeaderBytes.Length);
                 }
 
@@ -63,7 +63,7 @@ namespace Lib_IQ_EoL
                 }
                 return dtBuildDate;
             }
-            Console.WriteLine("Path not found:" + buildVersion);
+            Console.WriteLine("Path not found:" + assemblyPath);
             // A missing file gives DateTime's default value, which GetReleaseDate prints as day
             // one of year one.
             return new DateTime();
