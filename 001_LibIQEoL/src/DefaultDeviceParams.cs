@@ -90,20 +90,20 @@ namespace Lib_IQ_EoL
                 // Same values as indices 1 and 2 in the air and ball lists.
                 if (isAirDevice) //Air Bearing Device
                 {
-                    eNET.SetDeviceParameter(1, 0.04);
-                    eNET.SetDeviceParameter(2, 0.00185);
+                    eNET.SetDeviceParameter(eDevPar.PWM_Km, 0.04);
+                    eNET.SetDeviceParameter(eDevPar.Analog_Km, 0.00185);
                 }
                 else //Ball Bearing Device
                 {
-                    eNET.SetDeviceParameter(1, 0.0301);
-                    eNET.SetDeviceParameter(2, 0);
+                    eNET.SetDeviceParameter(eDevPar.PWM_Km, 0.0301);
+                    eNET.SetDeviceParameter(eDevPar.Analog_Km, 0);
                 }
             }
             else if (eDevType.VTIQ == devType)
             {
                 // VISCOTESTER_iQ uses 0.032 for both bearing types.
-                eNET.SetDeviceParameter(1, 0.032);
-                eNET.SetDeviceParameter(2, 0);
+                eNET.SetDeviceParameter(eDevPar.PWM_Km, 0.032);
+                eNET.SetDeviceParameter(eDevPar.Analog_Km, 0);
             }
 
 
@@ -133,26 +133,26 @@ namespace Lib_IQ_EoL
             {
                 if (isAirDevice) //Air Bearing Device
                 {
-                    eNET.SetDeviceParameter(1, 0.04);
-                    eNET.SetDeviceParameter(2, 0.00185);
+                    eNET.SetDeviceParameter(eDevPar.PWM_Km, 0.04);
+                    eNET.SetDeviceParameter(eDevPar.Analog_Km, 0.00185);
                     // 4.5E-05f widened to double, matching index 5 of the air list.
-                    eNET.SetDeviceParameter(5, 4.5000000682193786E-05);
-                    eNET.SetDeviceParameter(7, 0.15);
+                    eNET.SetDeviceParameter(eDevPar.J_MOTOR, 4.5000000682193786E-05);
+                    eNET.SetDeviceParameter(eDevPar.TORQUE_MAX, 0.15);
                     eNET.SetDeviceParameter(43, 1);
                 }
                 else //Ball Bearing Device
                 {
-                    eNET.SetDeviceParameter(1, 0.0301);
-                    eNET.SetDeviceParameter(2, 0);
+                    eNET.SetDeviceParameter(eDevPar.PWM_Km, 0.0301);
+                    eNET.SetDeviceParameter(eDevPar.Analog_Km, 0);
                     // 3.25E-05f widened to double, matching the ball list.
-                    eNET.SetDeviceParameter(5, 3.2500000088475645E-05);
-                    eNET.SetDeviceParameter(7, 0.125);
+                    eNET.SetDeviceParameter(eDevPar.J_MOTOR, 3.2500000088475645E-05);
+                    eNET.SetDeviceParameter(eDevPar.TORQUE_MAX, 0.125);
                     eNET.SetDeviceParameter(43, 0);
                 }
 
                 // 215 here against 210 in the lists. Parameters 47 = 1, 49 = 0 and 43 are later
                 // rewritten by TC18_Finalize to 0, 1 and 0.
-                eNET.SetDeviceParameter(6, 215);
+                eNET.SetDeviceParameter(eDevPar.OMEGA_MAX, 215);
                 eNET.SetDeviceParameter(32, 1);
                 eNET.SetDeviceParameter(37, 0);
                 eNET.SetDeviceParameter(38, 0);
@@ -166,11 +166,11 @@ namespace Lib_IQ_EoL
             else if (eDevType.VTIQ == devType)
             {
                 // TC17_TMC later sets parameter 11 to 2.
-                eNET.SetDeviceParameter(1, 0.032);
-                eNET.SetDeviceParameter(2, 0);
-                eNET.SetDeviceParameter(11, 4);
-                eNET.SetDeviceParameter(6, 157.07000732421875);
-                eNET.SetDeviceParameter(7, 0.1);
+                eNET.SetDeviceParameter(eDevPar.PWM_Km, 0.032);
+                eNET.SetDeviceParameter(eDevPar.Analog_Km, 0);
+                eNET.SetDeviceParameter(eDevPar.RAWDATA, 4);
+                eNET.SetDeviceParameter(eDevPar.OMEGA_MAX, 157.07000732421875);
+                eNET.SetDeviceParameter(eDevPar.TORQUE_MAX, 0.1);
                 eNET.SetDeviceParameter(59, 2);
                 eNET.SetDeviceParameter(47, 1);
                 eNET.SetDeviceParameter(49, 0);
@@ -186,7 +186,7 @@ namespace Lib_IQ_EoL
                 // Air and ball differ only in 5, 51 and 53.
                 if (isAirDevice)
                 {
-                    eNET.SetDeviceParameter(5, 4.640000042854808E-05);
+                    eNET.SetDeviceParameter(eDevPar.J_MOTOR, 4.640000042854808E-05);
                     eNET.SetDeviceParameter(50, 0.000001);
                     eNET.SetDeviceParameter(51, 3.5);
                     eNET.SetDeviceParameter(52, 0.01);
@@ -195,7 +195,7 @@ namespace Lib_IQ_EoL
                 }
                 else
                 {
-                    eNET.SetDeviceParameter(5, 3.51999988197349E-05);
+                    eNET.SetDeviceParameter(eDevPar.J_MOTOR, 3.51999988197349E-05);
                     eNET.SetDeviceParameter(50, 0.000001);
                     eNET.SetDeviceParameter(51, 10.37);
                     eNET.SetDeviceParameter(52, 0.01);
