@@ -31,14 +31,14 @@ namespace Lib_IQ_EoL
 
             }
 
-            List<string> alist = new List<string>();
+            List<string> serNoList = new List<string>();
 
             // If the read fails the list stays empty, and the lookup returns false.
-            ReadDevSerialNos(cfg, fieldname, ref alist);
+            ReadDevSerialNos(cfg, fieldname, ref serNoList);
             // The list position becomes the row index for GetRow, which reads the table again, so
             // both reads must return rows in the same order. With duplicate serials the first row
             // wins.
-            int ind = alist.IndexOf(serNo);
+            int ind = serNoList.IndexOf(serNo);
             if (ind >= 0)
             {
 

@@ -73,9 +73,9 @@ namespace Lib_IQ_EoL
         {
             int retVal = 1;
 
-            double iPos2 = eNET.GetLiftPos();
+            double liftPos = eNET.GetLiftPos();
 
-            if (TC_Base.CompVal(rtb, iPos2, maxLim, minLim, "Lift Position", LogFile, "F8"))
+            if (TC_Base.CompVal(rtb, liftPos, maxLim, minLim, "Lift Position", LogFile, "F8"))
             {
                 retVal = 0;
             }
@@ -83,7 +83,7 @@ namespace Lib_IQ_EoL
             {
                 // A negative reading outside the limits is reported as an encoder error. The
                 // result is 1 either way.
-                if (iPos2 < 0.0)
+                if (liftPos < 0.0)
                 {
                     TC_Base.InternalLogMsg(rtb, "Linear Encoder Error !", LogFile, eLogMsgColor.Error);
                 }
