@@ -563,26 +563,25 @@ namespace Lib_IQ_EoL
             {
                 DryCalibPair pair = pairs[1];
 
-                double max = pair.Forward.Max(s => Math.Abs(s.Torque));
-                // Despite its name, this is the largest reverse magnitude, not a minimum.
-                double min = pair.Reverse.Max(s => Math.Abs(s.Torque));
+                double maxFwd = pair.Forward.Max(s => Math.Abs(s.Torque));
+                double maxRev = pair.Reverse.Max(s => Math.Abs(s.Torque));
 
-                if (max > TorqueLimit)
+                if (maxFwd > TorqueLimit)
                 {
-                    InternalLogMsg("Umschaltung - Measured FWD Torque Max: " + max.ToString() + " is NOT OK !", eLogMsgColor.Error);
+                    InternalLogMsg("Umschaltung - Measured FWD Torque Max: " + maxFwd.ToString() + " is NOT OK !", eLogMsgColor.Error);
                     InternalLogMsg("Currently this error is OK, continueing with End of Line.", eLogMsgColor.Error);
                     retVal = 0;
                 }
-                else if (min > TorqueLimit)
+                else if (maxRev > TorqueLimit)
                 {
-                    InternalLogMsg("Umschaltung - Measured REV Torque Max: " + min.ToString() + " is NOT OK !", eLogMsgColor.Error);
+                    InternalLogMsg("Umschaltung - Measured REV Torque Max: " + maxRev.ToString() + " is NOT OK !", eLogMsgColor.Error);
                     InternalLogMsg("Currently this error is OK, continueing with End of Line.", eLogMsgColor.Error);
                     retVal = 0;
                 }
                 else
                 {
-                    InternalLogMsg("Umschaltung - Measured FWD Torque Max: " + max.ToString() + " is OK");
-                    InternalLogMsg("Umschaltung - Measured REV Torque Max: " + min.ToString() + " is OK");
+                    InternalLogMsg("Umschaltung - Measured FWD Torque Max: " + maxFwd.ToString() + " is OK");
+                    InternalLogMsg("Umschaltung - Measured REV Torque Max: " + maxRev.ToString() + " is OK");
                     retVal = 0;
                 }
             }
@@ -934,22 +933,22 @@ namespace Lib_IQ_EoL
 
                     // Forward and reverse points go into one series, so the line joins the last
                     // forward point to the first reverse point.
-                    List<Double> fwd_Omega = listData[i].ForwardUnfilt.Select(s => s.Omega).ToList();
-                    List<Double> fwd_Torque = listData[i].ForwardUnfilt.Select(s => s.Torque).ToList();
-                    fwd_Omega.AddRange(listData[i].ReverseUnfilt.Select(s => s.Omega).ToList());
-                    fwd_Torque.AddRange(listData[i].ReverseUnfilt.Select(s => s.Torque).ToList());
-                    plot.AddDataList(fwd_Omega, fwd_Torque);
+                    List<Double> unfilt_Omega = listData[i].ForwardUnfilt.Select(s => s.Omega).ToList();
+                    List<Double> unfilt_Torque = listData[i].ForwardUnfilt.Select(s => s.Torque).ToList();
+                    unfilt_Omega.AddRange(listData[i].ReverseUnfilt.Select(s => s.Omega).ToList());
+                    unfilt_Torque.AddRange(listData[i].ReverseUnfilt.Select(s => s.Torque).ToList());
+                    plot.AddDataList(unfilt_Omega, unfilt_Torque);
                 }
 
                 if (isFilt)
                 {
                     plot.AddSeries(prefix + "Pair No:" + (i + 1).ToString() + "Filtered", eAxis.Left, true, OxyPlot.LineStyle.Solid);
 
-                    List<Double> rev_Omega = listData[i].Forward.Select(s => s.Omega).ToList();
-                    List<Double> rev_Torque = listData[i].Forward.Select(s => s.Torque).ToList();
-                    rev_Omega.AddRange(listData[i].Reverse.Select(s => s.Omega).ToList());
-                    rev_Torque.AddRange(listData[i].Reverse.Select(s => s.Torque).ToList());
-                    plot.AddDataList(rev_Omega, rev_Torque);
+                    List<Double> filt_Omega = listData[i].Forward.Select(s => s.Omega).ToList();
+                    List<Double> filt_Torque = listData[i].Forward.Select(s => s.Torque).ToList();
+                    filt_Omega.AddRange(listData[i].Reverse.Select(s => s.Omega).ToList());
+                    filt_Torque.AddRange(listData[i].Reverse.Select(s => s.Torque).ToList());
+                    plot.AddDataList(filt_Omega, filt_Torque);
                 }
             }
             plot.UpdateChart();
@@ -1111,11 +1110,11 @@ namespace Lib_IQ_EoL
 
             if (retVal == 0)
             {
-                Int32 TotalPairCount = listData.Select(s => s.EleNo).Distinct().ToList().Count;
+                Int32 TotalEleCount = listData.Select(s => s.EleNo).Distinct().ToList().Count;
                 // Pairs are formed from consecutive element numbers, so 8 distinct elements give 4
                 // pairs starting at elements 1, 3, 5 and 7. With an odd count, such as 7, the last
                 // element is left out.
-                for (int i = 1; i < ((TotalPairCount / 2) + 1); i++)
+                for (int i = 1; i < ((TotalEleCount / 2) + 1); i++)
                 {
                     // Each pair receives the odd element number 2i-1 and picks its own rows out of
                     // the complete list.
