@@ -658,15 +658,14 @@ namespace Lib_IQ_EoL
             // zero.
             if (newKmPWM >= 0)
             {
-                // Parameter 1 takes the PWM constant and parameter 2 the analog one. If the analog
-                // write fails, the PWM constant has already been written.
-                if (eNET.SetDeviceParameter(1, newKmPWM))
+                // If the analog write fails, the PWM constant has already been written.
+                if (eNET.SetDeviceParameter(LibENET.eDevPar.PWM_Km, newKmPWM))
                 {
                     if (isAirDevice)
                     {
                         if (newKmAnalog > 0)
                         {
-                            if (eNET.SetDeviceParameter(2, newKmAnalog))
+                            if (eNET.SetDeviceParameter(LibENET.eDevPar.Analog_Km, newKmAnalog))
                             {
                                 retVal = 0;
                             }
