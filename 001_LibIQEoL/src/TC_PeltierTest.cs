@@ -284,18 +284,18 @@ namespace Lib_IQ_EoL
                         // The upper module has no heat-exchanger trace, so offset -3 is skipped.
                         // Its set temperature is plotted 10 below the reported value. GetLogLine
                         // writes the unshifted fTsoll.
-                        plot.AddData(plot.SeriesCount() - 5, seconds, (double)(dp.ZH2.fTsoll - 10f));
-                        plot.AddData(plot.SeriesCount() - 4, seconds, (double)dp.ZH2.fTemp);
+                        plot.AddData(plot.SeriesCount() - 5, seconds, dp.ZH2.fTsoll - 10f);
+                        plot.AddData(plot.SeriesCount() - 4, seconds, dp.ZH2.fTemp);
                         plot.AddData(plot.SeriesCount() - 2, seconds, dp.ZH2.u0 * 100.0);
-                        plot.AddData(plot.SeriesCount() - 1, seconds, (double)dp.ZH2.fPower);
+                        plot.AddData(plot.SeriesCount() - 1, seconds, dp.ZH2.fPower);
                     }
                     else
                     {
-                        plot.AddData(plot.SeriesCount() - 5, seconds, (double)dp.ZH1.fTsoll);
-                        plot.AddData(plot.SeriesCount() - 4, seconds, (double)dp.ZH1.fTemp);
-                        plot.AddData(plot.SeriesCount() - 3, seconds, (double)dp.WT1.fTemp); // HeatEx data
+                        plot.AddData(plot.SeriesCount() - 5, seconds, dp.ZH1.fTsoll);
+                        plot.AddData(plot.SeriesCount() - 4, seconds, dp.ZH1.fTemp);
+                        plot.AddData(plot.SeriesCount() - 3, seconds, dp.WT1.fTemp); // HeatEx data
                         plot.AddData(plot.SeriesCount() - 2, seconds, dp.ZH1.u0 * 100.0);
-                        plot.AddData(plot.SeriesCount() - 1, seconds, (double)dp.ZH1.fPower);
+                        plot.AddData(plot.SeriesCount() - 1, seconds, dp.ZH1.fPower);
                     }
                     
                     // write the log line
