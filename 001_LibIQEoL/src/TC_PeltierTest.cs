@@ -620,10 +620,10 @@ namespace Lib_IQ_EoL
         /// </summary>
         private void FindAndAssign(string[] lines, string keywword, ref double valToAssign)
         {
-            var locatedTime = FindLine(lines, keywword);
-            if (locatedTime != null)
+            var foundText = FindLine(lines, keywword);
+            if (foundText != null)
             {
-                valToAssign = TC_Base.ParseString(locatedTime);
+                valToAssign = TC_Base.ParseString(foundText);
             }
         }
 
@@ -632,10 +632,10 @@ namespace Lib_IQ_EoL
         /// </summary>
         private void FindAndAssign(string[] lines, string keywword, ref string valToAssign)
         {
-            var locatedTime = FindLine(lines, keywword);
-            if (locatedTime != null)
+            var foundText = FindLine(lines, keywword);
+            if (foundText != null)
             {
-                valToAssign = locatedTime;
+                valToAssign = foundText;
             }
         }
 
