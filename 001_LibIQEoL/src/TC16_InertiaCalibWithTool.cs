@@ -44,7 +44,7 @@ namespace Lib_IQ_EoL
             InternalLogMsg("Sensor Inertia Before the Test:" + SensIntertiaBeforeTest.ToString());
             // Parameter 5 stays zero unless a value within limits is written below.
             // MeasuredInertia records whatever is read at the end.
-            eNET.SetDeviceParameter(5, 0d);
+            eNET.SetDeviceParameter(eDevPar.J_MOTOR, 0d);
             await Task.Delay(250);
 
             eNET.StartInertiaDetectionWithTool();
@@ -90,7 +90,7 @@ namespace Lib_IQ_EoL
                             InternalLogMsg("New Motor Inertia: " + newMotInertia.ToString());
                             if (CompareVal(newMotInertia, pars.MaxInertia, pars.MinInertia, "Motor Inertia", "E3", true))
                             {
-                                if (eNET.SetDeviceParameter(5, newMotInertia))
+                                if (eNET.SetDeviceParameter(eDevPar.J_MOTOR, newMotInertia))
                                 {
                                     InternalLogMsg("Motor Inertia set successfully.");
                                     retVal = 0;

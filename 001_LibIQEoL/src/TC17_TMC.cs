@@ -54,7 +54,7 @@ namespace Lib_IQ_EoL
             eNET.StopMotor(); await Task.Delay(1000);
 
             //default wert
-            eNET.SetDeviceParameter(11, 2);
+            eNET.SetDeviceParameter(eDevPar.RAWDATA, 2);
             await Task.Delay(100);
 
             int TimeoutSec = 250;
@@ -67,7 +67,7 @@ namespace Lib_IQ_EoL
             retVal = await WaitForTMC(TimeoutSec);
 
             //default wert
-            eNET.SetDeviceParameter(11, 2);
+            eNET.SetDeviceParameter(eDevPar.RAWDATA, 2);
             await Task.Delay(100);
 
             if (retVal == 0)

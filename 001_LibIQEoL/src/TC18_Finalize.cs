@@ -155,7 +155,7 @@ namespace Lib_IQ_EoL
 
             if (cfg.DevType == LibENET.eDevType.MARS)
             {
-                replyText = eNET.ReadDeviceParameter(54).ToString();
+                replyText = eNET.ReadDeviceParameter((int)LibENET.eDevPar.TIVA_LiftOffset).ToString();
                 InterfaceDB.WriteFieldBySerNo(cfg, cfg.SerialNo, "Liftposition Offset <K54> (m)", replyText);
 
                 for (int i = 1; i <= 2; i++)

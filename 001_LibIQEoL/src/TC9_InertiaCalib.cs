@@ -133,7 +133,7 @@ namespace Lib_IQ_EoL
                         {
                             InternalLogMsg("New Inertia is accepted, inertia calibration successful.");
                             retVal = 0;
-                            eNET.SetDeviceParameter(5, newInert);
+                            eNET.SetDeviceParameter(eDevPar.J_MOTOR, newInert);
                             await Task.Delay(100);
                         }
                         else
@@ -144,7 +144,7 @@ namespace Lib_IQ_EoL
                             {
                                 InternalLogMsg("TIVA decided New Inertia is NOT OK, but we will write it anyway because it is actually OK !", eLogMsgColor.Indigo);
                                 retVal = 0;
-                                eNET.SetDeviceParameter(5, newInert);
+                                eNET.SetDeviceParameter(eDevPar.J_MOTOR, newInert);
                                 await Task.Delay(100);
                             }
                             else
