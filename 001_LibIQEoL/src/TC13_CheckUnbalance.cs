@@ -120,9 +120,9 @@ namespace Lib_IQ_EoL
                     InternalLogMsg("Setting the motor to turn with " + listTestSpeedsRPM[i].ToString() + " rpm");
                     eNET.SetCrModeRPM(listTestSpeedsRPM[i]);
 
-                    int Tolerance = 3;
-                    InternalLogMsg("Waiting " + Tolerance.ToString() + " seconds after setting new speed..");
-                    await Task.Delay(Tolerance * 1000);
+                    int SettleTimeSec = 3;
+                    InternalLogMsg("Waiting " + SettleTimeSec.ToString() + " seconds after setting new speed..");
+                    await Task.Delay(SettleTimeSec * 1000);
 
                     // Takes 400 samples with a 10 ms pause after each, so at least 4 s of data per
                     // speed.
@@ -157,10 +157,10 @@ namespace Lib_IQ_EoL
 
                 plot.UpdateChart();
 
-                double annX = plot.plotMod.Axes[1].ActualMinimum + 0.2;
-                double annY = 180;              
+                double annY = plot.plotMod.Axes[1].ActualMinimum + 0.2;
+                double annX = 180;              
 
-                plot.AddAnnotation(new DataPoint(annY, annX), Annotation);
+                plot.AddAnnotation(new DataPoint(annX, annY), Annotation);
                 plot.UpdateChart();
             }
             catch (Exception ex)
@@ -254,7 +254,7 @@ namespace Lib_IQ_EoL
 
             // fPhiAbs is in radians and is converted to degrees for the axis.
             List<double> listPhiAbs = listRotData.Select(s => (s.fPhiAbs * 180.0 / Math.PI)).ToList();
-            List<double> listTorque = listRotData.Select(s => (double)(s.fMoment * 1e6)).ToList();
+            List<double> listTorque = listRotData.Select(s => s.fMoment * 1e6).ToList();
 
             OxyColor clrSig = plot.plotMod.DefaultColors[i];
 
