@@ -95,7 +95,7 @@ namespace Lib_IQ_EoL
                     double readBack = eNET.GetFnGain();
                     // Compared at 5 decimals because the gain is sent as a float. One rewrite is
                     // tried if the readback differs.
-                    if (Math.Round(readBack, 5) == Math.Round((double)CalibFnGain, 5))
+                    if (Math.Round(readBack, 5) == Math.Round(CalibFnGain, 5))
                     {
                         InternalLogMsg("New Fn Gain " + readBack.ToString("F7") + " is written to the device.");
                         retVal = 0;
@@ -107,7 +107,7 @@ namespace Lib_IQ_EoL
                         eNET.SetFnGain(CalibFnGain);
                         await Task.Delay(500);
                         readBack = eNET.GetFnGain();
-                        if (Math.Round(readBack, 5) == Math.Round((double)CalibFnGain, 5))
+                        if (Math.Round(readBack, 5) == Math.Round(CalibFnGain, 5))
                         {
                             InternalLogMsg("New Fn Gain " + readBack.ToString("F7") + " is written to the device.");
                             retVal = 0;

@@ -102,11 +102,11 @@ namespace Lib_IQ_EoL
             
             // Example: a start of 22.4 °C gives a target of 25.4 °C. The 60 s limit allows 60 / 5
             // = 12 readings per direction.
-            float TargetTemp = StartTemp + 3.0f; float maxCnt = 60;
+            float TargetTemp = StartTemp + 3.0f; float maxWaitSec = 60;
 
-            if (retVal == 0) retVal = await SetTargetTempAndWait(TargetTemp, maxCnt, true);
+            if (retVal == 0) retVal = await SetTargetTempAndWait(TargetTemp, maxWaitSec, true);
             // Cooling back to the start value runs only after heating has succeeded.
-            if (retVal == 0) retVal = await SetTargetTempAndWait(StartTemp, maxCnt, false);
+            if (retVal == 0) retVal = await SetTargetTempAndWait(StartTemp, maxWaitSec, false);
 
             // stop Temp. Control
             eNET.StopTemperatureControl();
@@ -172,7 +172,7 @@ namespace Lib_IQ_EoL
             int retVal = 1;
 
             int QueryWaitTime = 200;
-            int WaitCnt = (int)((10000.0 * 1000000) / (double)QueryWaitTime);
+            int WaitCnt = (int)((10000.0 * 1000000) / QueryWaitTime);
 
             string preGeoName = "";
 
@@ -223,7 +223,7 @@ namespace Lib_IQ_EoL
             int retVal = 1;
 
             int QueryWaitTime = 200;
-            int WaitCnt = (int)((10000.0 * 1000000) / (double)QueryWaitTime);
+            int WaitCnt = (int)((10000.0 * 1000000) / QueryWaitTime);
 
             await Task.Delay(500);
 
