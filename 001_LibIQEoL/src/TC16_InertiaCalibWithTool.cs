@@ -114,8 +114,7 @@ namespace Lib_IQ_EoL
                 }
 
             }
-            double newInertia = eNET.ReadMotorInertia();
-            cfg.tc16.MeasuredInertia = newInertia;
+            cfg.tc16.MeasuredInertia = eNET.ReadMotorInertia();
 
             EndTestLog(retVal);
             return retVal;

@@ -99,13 +99,13 @@ namespace Lib_IQ_EoL
             string replyText;
             int uPcount = 2;
             int frictionCount = 3;
-            int output = 20;
+            int frictionColOffset = 20;
             int kalibParCount = 1;
             if (cfg.DevType == LibENET.eDevType.MARS)
             {
                 uPcount = 3;
                 frictionCount = 6;
-                output = 16;
+                frictionColOffset = 16;
                 kalibParCount = 2;
             }
 
@@ -124,7 +124,7 @@ namespace Lib_IQ_EoL
                 replyText = eNET.GetFrictionPar(i, cfg.DevType).ToString();
                 // Column index is i plus the offset: 16+1..6 gives F17..F22, 20+1..3 gives
                 // F21..F23.
-                string ColText = "Reibungskoeffizient <F" + (i + output) + "> (µNm*sec/rad)";
+                string ColText = "Reibungskoeffizient <F" + (i + frictionColOffset) + "> (µNm*sec/rad)";
                 InterfaceDB.WriteFieldBySerNo(cfg, cfg.SerialNo, ColText, replyText);
             }
 
