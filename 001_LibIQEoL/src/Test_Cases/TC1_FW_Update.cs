@@ -264,7 +264,7 @@ namespace Lib_IQ_EoL.Test_Cases
                             // A parse or write failure is only printed to the console. The HMI
                             // step still counts as passed.
                             double val = TC_Base.ParseString(strHMI_ZIP_Vers);
-                            eNET.SetDeviceParameter(58, val);
+                            eNET.SetDeviceParameter(LibENET.eDevPar.TIVA_HMIZIP_Vers, val);
                         }
                         catch (Exception ex)
                         {
@@ -361,7 +361,7 @@ namespace Lib_IQ_EoL.Test_Cases
                         try
                         {
                             double val = TC_Base.ParseString(strHMI_ZIP_Vers);
-                            eNET.SetDeviceParameter(58, val);
+                            eNET.SetDeviceParameter(LibENET.eDevPar.TIVA_HMIZIP_Vers, val);
                         }
                         catch (Exception ex)
                         {
@@ -505,7 +505,7 @@ namespace Lib_IQ_EoL.Test_Cases
             }
 
             // Padded to at least six digits, e.g. 12345 gives "012345".
-            string strHMI_Vers = eNET.ReadDeviceParameter(58).ToString("000000");
+            string strHMI_Vers = eNET.ReadDeviceParameter((int)LibENET.eDevPar.TIVA_HMIZIP_Vers).ToString("000000");
             InternalLogMsg(strBefAft + " Update HMI-ZIP Version: " + strHMI_Vers);
             tc1Pars.Vers_HMI_ZIP= strHMI_Vers;
 
