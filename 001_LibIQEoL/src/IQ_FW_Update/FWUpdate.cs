@@ -207,7 +207,7 @@ namespace IQ_FW_Update
 
                     // Seconds with one decimal, e.g. 12345 ms gives "12.3". This runs for every
                     // outcome, including exceptions.
-                    string elapsedTime = ((double)stopWatch.ElapsedMilliseconds/1000.0).ToString("F1");
+                    string elapsedTime = (stopWatch.ElapsedMilliseconds/1000.0).ToString("F1");
                     string resMsg = $"Operation finished in {elapsedTime} seconds with ";
                     if (retVal)
                         resMsg += $" SUCCESS";
@@ -471,9 +471,7 @@ namespace IQ_FW_Update
             }
 
             FuncSendFirmware SendFirmware = (FuncSendFirmware)Marshal.GetDelegateForFunctionPointer(pSendFirmware, typeof(FuncSendFirmware)); 
-            UInt32 remoteIP = remoteIpAddress;
-            UInt32 ourIP = ourIpAddress;
-            SendFirmware(fileName, remoteIP, ourIP, macAddress, (char)1);
+            SendFirmware(fileName, remoteIpAddress, ourIpAddress, macAddress, (char)1);
             Thread.Sleep(50);
 
             NativeMethods.FreeLibrary(hModule);
