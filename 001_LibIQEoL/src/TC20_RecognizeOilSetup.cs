@@ -389,7 +389,7 @@ namespace Lib_IQ_EoL
             int retVal = 1;
 
             int QueryWaitTime = 200;
-            int WaitCnt = (int)((10000.0 * 1000000) / (double)QueryWaitTime);
+            int WaitCnt = (int)((10000.0 * 1000000) / QueryWaitTime);
 
             string preGeoName = "";
 
@@ -499,19 +499,19 @@ namespace Lib_IQ_EoL
         /// </summary>
         Button ConstructCancelButton()
         {
-            Button btnOk = new Button()
+            Button btnCancel = new Button()
             {
                 Content = "CANCEL",
                 FontSize = 16,
                 FontWeight = FontWeights.Bold,
                 Margin = new Thickness(10, 0, 10, 0)
             };
-            btnOk.Click += BtnOK_Click;
-            btnOk.VerticalAlignment = VerticalAlignment.Bottom;
-            btnOk.VerticalContentAlignment = VerticalAlignment.Center;
-            btnOk.HorizontalAlignment = HorizontalAlignment.Stretch;
+            btnCancel.Click += BtnCancel_Click;
+            btnCancel.VerticalAlignment = VerticalAlignment.Bottom;
+            btnCancel.VerticalContentAlignment = VerticalAlignment.Center;
+            btnCancel.HorizontalAlignment = HorizontalAlignment.Stretch;
 
-            return btnOk;
+            return btnCancel;
         }
 
         /// <summary>
@@ -538,7 +538,7 @@ namespace Lib_IQ_EoL
             return img;
         }
 
-        private void BtnOK_Click(object sender, RoutedEventArgs e)
+        private void BtnCancel_Click(object sender, RoutedEventArgs e)
         {
             wnd.Close();
         }
