@@ -290,7 +290,7 @@ namespace Lib_IQ_EoL
             };
             // Closing the prompt ends the dialog task, which Start treats as cancellation by the
             // operator.
-            btn.Click += BtnOK_Click;
+            btn.Click += BtnCancel_Click;
             btn.VerticalAlignment = VerticalAlignment.Bottom;
             btn.VerticalContentAlignment = VerticalAlignment.Center;
             btn.HorizontalAlignment = HorizontalAlignment.Stretch;
@@ -315,7 +315,7 @@ namespace Lib_IQ_EoL
             return img;
         }
 
-        private static void BtnOK_Click(object sender, RoutedEventArgs e)
+        private static void BtnCancel_Click(object sender, RoutedEventArgs e)
         {
             wnd.Close();
         }
