@@ -232,7 +232,7 @@ namespace Lib_IQ_EoL
         }
 
         /// <summary>
-        /// Skipped for dt_IQ2. Returns 1 before any cycle if no geometry is recognised after
+        /// Skipped for VTIQ. Returns 1 before any cycle if no geometry is recognised after
         /// RotationInit and a 2 s wait.
         /// </summary>
         public async Task<int> StartSlideTest(bool isSkip, int CycleCount)
@@ -313,7 +313,7 @@ namespace Lib_IQ_EoL
 
         /// <summary>
         /// Same flow as Start, except it always uses the air limits, samples 100 ms apart and waits
-        /// 500 ms after stopping before reading the geometry. On dt_M60 it lowers the magnet with
+        /// 500 ms after stopping before reading the geometry. On MARS60 it lowers the magnet with
         /// the M60 command.
         /// </summary>
         public async Task<int> StartM60Test(bool isSkip, int CycleCount)
@@ -519,7 +519,7 @@ namespace Lib_IQ_EoL
         }
 
         /// <summary>
-        /// On dt_M60 the rotation buffer is reset and enabled before the move. Always returns 0.
+        /// On MARS60 the rotation buffer is reset and enabled before the move. Always returns 0.
         /// </summary>
         private async Task<int> MoveMagnetAndWait(HubMagnetPos magPos, int WaitTime)
         {
@@ -556,7 +556,7 @@ namespace Lib_IQ_EoL
                 eNET.SetCrMode(0.01);
                 await Task.Delay(250);
                 // WaitTime / 50 steps of 50 ms, with the remainder dropped: 1000 gives 20 steps,
-                // i.e. 1000 ms. The whole up path takes about 2.65 s, plus 300 ms on dt_M60.
+                // i.e. 1000 ms. The whole up path takes about 2.65 s, plus 300 ms on MARS60.
                 for (int Dly = 0; Dly < WaitTime / Delays; Dly++)
                 {
                     await Task.Delay(Delays);
@@ -565,7 +565,7 @@ namespace Lib_IQ_EoL
             else
             {
                 // This path ignores WaitTime. The down move takes about 5.5 s in total (500 + 5000
-                // ms), plus 300 ms on dt_M60.
+                // ms), plus 300 ms on MARS60.
                 eNET.SetCrMode(0.0);
                 await Task.Delay(5000);
             }
@@ -601,8 +601,7 @@ namespace Lib_IQ_EoL
             if (magPos == HubMagnetPos.Up)
             {
                 BR_Data inData = eNET.GetBrData(cfg.DevType);
-                double inPos = inData.fPhiAbs * 180.0 / Math.PI;
-                testData.Position = inPos;
+                testData.Position = inData.fPhiAbs * 180.0 / Math.PI;
             }
 
             for (int sC = 0; sC < SampCount; sC++)
