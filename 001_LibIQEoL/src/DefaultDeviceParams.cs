@@ -154,14 +154,14 @@ namespace Lib_IQ_EoL
                 // rewritten by TC18_Finalize to 0, 1 and 0.
                 eNET.SetDeviceParameter(eDevPar.OMEGA_MAX, 215);
                 eNET.SetDeviceParameter(32, 1);
-                eNET.SetDeviceParameter(37, 0);
-                eNET.SetDeviceParameter(38, 0);
+                eNET.SetDeviceParameter(eDevPar.TIVA_T1_OFFSET, 0);
+                eNET.SetDeviceParameter(eDevPar.TIVA_T2_OFFSET, 0);
                 eNET.SetDeviceParameter(47, 1);
                 eNET.SetDeviceParameter(48, 2);
                 eNET.SetDeviceParameter(49, 0);
                 eNET.SetDeviceParameter(57, 0);
                 eNET.SetDeviceParameter(50, 0);
-                eNET.SetDeviceParameter(54, 0);
+                eNET.SetDeviceParameter(eDevPar.TIVA_LiftOffset, 0);
             }
             else if (eDevType.VTIQ == devType)
             {
