@@ -45,7 +45,7 @@ namespace Lib_IQ_EoL
             // Children stack top to bottom in the order they are added: image, text, button.
             sp.Children.Add(ConstructImage());
             sp.Children.Add(lblPassed);
-            sp.Children.Add(ConstructCancelButton());
+            sp.Children.Add(ConstructOkButton());
 
             wnd.Title = "ERFOLGREICH";
 
@@ -58,23 +58,23 @@ namespace Lib_IQ_EoL
             return iRet;
         }
 
-        private Button ConstructCancelButton()
+        private Button ConstructOkButton()
         {
-            Button btwOK = new Button
+            Button btnOK = new Button
             {
                 Content  = "OK",
                 FontSize = 25,
                 FontWeight = System.Windows.FontWeights.Bold,
                 Margin = new System.Windows.Thickness(30, 0, 30, 0),
             };
-            btwOK.Click += BtnOK_Click;
-            btwOK.VerticalAlignment = System.Windows.VerticalAlignment.Bottom;
-            btwOK.VerticalContentAlignment = System.Windows.VerticalAlignment.Center;
-            btwOK.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
-            btwOK.Padding = new System.Windows.Thickness(10, 10, 10, 10);
-            btwOK.Background = System.Windows.Media.Brushes.Honeydew;
+            btnOK.Click += BtnOK_Click;
+            btnOK.VerticalAlignment = System.Windows.VerticalAlignment.Bottom;
+            btnOK.VerticalContentAlignment = System.Windows.VerticalAlignment.Center;
+            btnOK.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
+            btnOK.Padding = new System.Windows.Thickness(10, 10, 10, 10);
+            btnOK.Background = System.Windows.Media.Brushes.Honeydew;
 
-            return btwOK;
+            return btnOK;
         }
 
         private System.Windows.Controls.Image ConstructImage()
